@@ -8,4 +8,5 @@ if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null || ! command
 fi
 export MONO_IOMAP=all
 dotnet build Security.sln
+bash stubs/host-setup.sh
 xvfb-run -a dotnet test Security.sln --no-build

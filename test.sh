@@ -9,4 +9,4 @@ fi
 export MONO_IOMAP=all
 dotnet build Security.sln
 bash stubs/host-setup.sh
-xvfb-run -a dotnet test Security.sln --no-build
+xvfb-run -a dotnet test Security.sln --no-build -m:1

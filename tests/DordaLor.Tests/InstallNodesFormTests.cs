@@ -184,6 +184,7 @@ public class InstallNodesFormTests : IDisposable
     public void Defaults_ComeFromTheVersionAndTheAppPathsUserPath()
     {
         string user = Path.Combine(_folder, "user");
+        Registry.LocalMachine.DeleteSubKeyTree(AppPaths, false);
         using (var form = new InstallNodesForm(""))
         {
             Assert.Equal("Install a oblazo Model 11 Nodes File", form.Text);

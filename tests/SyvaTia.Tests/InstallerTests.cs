@@ -40,6 +40,7 @@ public class InstallerTests : IDisposable
     public void Dispose()
     {
         Directory.Delete(_folder.Replace('\\', '/'), true);
+        Registry.LocalMachine.DeleteSubKeyTree(@"Software\Microsoft\Windows\CurrentVersion\App Paths\oblazo.exe", false);
     }
 
     static InstallerForm Wizard(Installer installer)

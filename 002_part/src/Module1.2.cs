@@ -212,12 +212,12 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void FreeHead(std.oz* container)
     {
-        delete(*(int*)container);
+        delete((void*)*(int*)container);
     }
 
     internal static unsafe void FreeHead(std.pa* container)
     {
-        delete(*(int*)container);
+        delete((void*)*(int*)container);
     }
 
     /// <summary>
@@ -230,7 +230,7 @@ internal partial class Module1
         {
             fmd((std._Container_base0*)vector);
             DestroyRange(vector, (Function*)(*(int*)vector), (Function*)(*(int*)((nint)vector + 4)));
-            delete(*(int*)vector);
+            delete((void*)*(int*)vector);
             *(int*)vector = 0;
             *(int*)((nint)vector + 4) = 0;
             *(int*)((nint)vector + 8) = 0;
@@ -367,7 +367,7 @@ internal partial class Module1
             {
                 ecd(current, 0u);
             }
-            delete(*(int*)vector);
+            delete((void*)*(int*)vector);
             *(int*)vector = 0;
             *(int*)((nint)vector + 4) = 0;
             *(int*)((nint)vector + 8) = 0;
@@ -545,7 +545,7 @@ internal partial class Module1
         if (*(int*)vector != 0)
         {
             fmd((std._Container_base0*)vector);
-            delete(*(int*)vector);
+            delete((void*)*(int*)vector);
             *(int*)vector = 0;
             *(int*)((nint)vector + 4) = 0;
             *(int*)((nint)vector + 8) = 0;
@@ -686,7 +686,7 @@ internal partial class Module1
         {
             fmd((std._Container_base0*)vector);
             DestroyRange(vector, (Requests.String_Attribute*)(*(int*)vector), (Requests.String_Attribute*)(*(int*)((nint)vector + 4)));
-            delete(*(int*)vector);
+            delete((void*)*(int*)vector);
             *(int*)vector = 0;
             *(int*)((nint)vector + 4) = 0;
             *(int*)((nint)vector + 8) = 0;
@@ -698,7 +698,7 @@ internal partial class Module1
         if (*(int*)vector != 0)
         {
             fmd((std._Container_base0*)vector);
-            delete(*(int*)vector);
+            delete((void*)*(int*)vector);
             *(int*)vector = 0;
             *(int*)((nint)vector + 4) = 0;
             *(int*)((nint)vector + 8) = 0;
@@ -716,7 +716,7 @@ internal partial class Module1
             {
                 efp(current, 0u);
             }
-            delete(*(int*)vector);
+            delete((void*)*(int*)vector);
             *(int*)vector = 0;
             *(int*)((nint)vector + 4) = 0;
             *(int*)((nint)vector + 8) = 0;
@@ -877,7 +877,7 @@ internal partial class Module1
 
     internal static unsafe void FreeHead(std.rc* container)
     {
-        delete(*(int*)container);
+        delete((void*)*(int*)container);
     }
 
     /// <summary>
@@ -894,7 +894,7 @@ internal partial class Module1
         if (*(int*)vector != 0)
         {
             fmd((std._Container_base0*)vector);
-            delete(*(int*)vector);
+            delete((void*)*(int*)vector);
             *(int*)vector = 0;
             *(int*)((nint)vector + 4) = 0;
             *(int*)((nint)vector + 8) = 0;
@@ -1036,7 +1036,7 @@ internal partial class Module1
         {
             fmd((std._Container_base0*)vector);
             DestroyRange(vector, (Requests.Data_Property*)(*(int*)vector), (Requests.Data_Property*)(*(int*)((nint)vector + 4)));
-            delete(*(int*)vector);
+            delete((void*)*(int*)vector);
             *(int*)vector = 0;
             *(int*)((nint)vector + 4) = 0;
             *(int*)((nint)vector + 8) = 0;
@@ -1194,7 +1194,7 @@ internal partial class Module1
             {
                 emo(current, 0u);
             }
-            delete(*(int*)vector);
+            delete((void*)*(int*)vector);
             *(int*)vector = 0;
             *(int*)((nint)vector + 4) = 0;
             *(int*)((nint)vector + 8) = 0;
@@ -1230,8 +1230,8 @@ internal partial class Module1
         if (*(int*)vector != 0)
         {
             fmd((std._Container_base0*)vector);
-            dir(vector, *(int*)vector, *(int*)((nint)vector + 4));
-            delete(*(int*)vector);
+            dir(vector, (Responses.Conn_Property*)*(int*)vector, (Responses.Conn_Property*)*(int*)((nint)vector + 4));
+            delete((void*)*(int*)vector);
             *(int*)vector = 0;
             *(int*)((nint)vector + 4) = 0;
             *(int*)((nint)vector + 8) = 0;

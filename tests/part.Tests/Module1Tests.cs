@@ -458,6 +458,15 @@ public unsafe class Module1Tests
         Delegate[] handlers = ((Delegate)exit.GetValue(AppDomain.CurrentDomain)).GetInvocationList();
         handlers[handlers.Length - 1].DynamicInvoke(null, EventArgs.Empty);
         Assert.Equal(0, Word(Module1.current_project, 0));
+
+        std.mc* queue = (std.mc*)((nint)server + 96);
+        Queued_Request* queued = Queued("b.model", 3);
+        *(int*)queue = (int)queued;
+        ((int*)queue)[1] = ((int*)queue)[2] = (int)queued + 24;
+        Module1.dfa();
+        handlers = ((Delegate)exit.GetValue(AppDomain.CurrentDomain)).GetInvocationList();
+        handlers[handlers.Length - 1].DynamicInvoke(null, EventArgs.Empty);
+        AssertReleased(queue);
         exit.SetValue(AppDomain.CurrentDomain, before);
     }
 

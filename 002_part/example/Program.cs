@@ -10,13 +10,7 @@ internal static unsafe class Program
     private static Text* NewText(string value)
     {
         Text* text = Module1.fnn((Text*)Module1.@new(12u));
-        char* buffer = (char*)Module1.@new((uint)(value.Length + 1) * 2u);
-        for (int i = 0; i < value.Length; i++)
-            buffer[i] = value[i];
-        buffer[value.Length] = '\0';
-        *(int*)text = (int)buffer;
-        *(int*)((nint)text + 4) = value.Length;
-        *(int*)((nint)text + 8) = value.Length;
+        Module1.SetText(text, value);
         return text;
     }
 

@@ -111,7 +111,7 @@ internal partial class Module1
         return leftLength < rightLength ? 1 : 0;
     }
 
-    private static unsafe void SetText(Text* self, string value)
+    internal static unsafe void SetText(Text* self, string value)
     {
         fny(self);
         char* buffer = (char*)@new((uint)(value.Length + 1) * 2u);

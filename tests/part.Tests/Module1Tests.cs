@@ -17,12 +17,8 @@ public unsafe class Module1Tests
 
     static Text* NewText(string value)
     {
-        Text* text = Block<Text>(12);
-        char* buffer = Block<char>((uint)(value.Length + 1) * 2);
-        for (int i = 0; i < value.Length; i++)
-            buffer[i] = value[i];
-        *(int*)text = (int)buffer;
-        ((int*)text)[1] = ((int*)text)[2] = value.Length;
+        Text* text = Module1.fnn(Block<Text>(12));
+        Module1.SetText(text, value);
         return text;
     }
 

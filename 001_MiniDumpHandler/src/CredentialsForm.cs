@@ -25,10 +25,14 @@ namespace MiniDumpHandler
 			this.butOK = new Button();
 			this.butCancel = new Button();
 			this.SuspendLayout();
+			this.lblUserName.AutoSize = true;
 			this.lblUserName.Location = new System.Drawing.Point(12, 15);
+			this.lblUserName.Name = "lblUserName";
 			this.lblUserName.Size = new System.Drawing.Size(70, 13);
 			this.lblUserName.Text = "User Name:";
+			this.lblPassword.AutoSize = true;
 			this.lblPassword.Location = new System.Drawing.Point(12, 41);
+			this.lblPassword.Name = "lblPassword";
 			this.lblPassword.Size = new System.Drawing.Size(70, 13);
 			this.lblPassword.Text = "Password:";
 			this.txtUserName.Location = new System.Drawing.Point(88, 12);

@@ -107,6 +107,8 @@ public class DumpDeliveryTests : IDisposable
         var shown = Dialogs.Answer(() => asked = DumpDelivery.LoadProxyDetails(), form =>
         {
             Assert.IsType<CredentialsForm>(form);
+            foreach (Control label in new[] { form.Controls.Find("lblUserName", true)[0], form.Controls.Find("lblPassword", true)[0] })
+                Assert.True(label.Width >= label.PreferredSize.Width && label.Height >= label.PreferredSize.Height, label.Text + " is cut");
             form.Controls.Find("txtUserName", true)[0].Text = "alice";
             form.Controls.Find("txtPassword", true)[0].Text = "secret";
             ((Button)form.Controls.Find("butOK", true)[0]).PerformClick();

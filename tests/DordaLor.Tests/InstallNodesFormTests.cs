@@ -184,16 +184,16 @@ public class InstallNodesFormTests : IDisposable
     public void Defaults_ComeFromTheVersionAndTheAppPathsUserPath()
     {
         string user = Path.Combine(_folder, "user");
-        Registry.LocalMachine.DeleteSubKeyTree(AppPaths, false);
-        using (var form = new InstallNodesForm(""))
+        using (new SavedRegistryKey(Registry.LocalMachine, AppPaths))
         {
-            Assert.Equal("Install a oblazo Model 11 Nodes File", form.Text);
-            Assert.Equal(Path.Combine(@"c:\oblazo\11.00", "nodes.4d"), Dialogs.Field<TextBox>(form, "existing_file_box").Text);
-            Assert.Equal(Path.Combine(@"c:\oblazo\11.00", "nodes.4d"), Dialogs.Field<TextBox>(form, "manageTextBox").Text);
-        }
-        Registry.LocalMachine.CreateSubKey(AppPaths + @"\11").SetValue("UserPath", user);
-        try
-        {
+            Registry.LocalMachine.DeleteSubKeyTree(AppPaths, false);
+            using (var form = new InstallNodesForm(""))
+            {
+                Assert.Equal("Install a oblazo Model 11 Nodes File", form.Text);
+                Assert.Equal(Path.Combine(@"c:\oblazo\11.00", "nodes.4d"), Dialogs.Field<TextBox>(form, "existing_file_box").Text);
+                Assert.Equal(Path.Combine(@"c:\oblazo\11.00", "nodes.4d"), Dialogs.Field<TextBox>(form, "manageTextBox").Text);
+            }
+            Registry.LocalMachine.CreateSubKey(AppPaths + @"\11").SetValue("UserPath", user);
             using (var form = new InstallNodesForm(_source))
             {
                 form.Show();
@@ -207,10 +207,6 @@ public class InstallNodesFormTests : IDisposable
                 form.Show();
                 Assert.True(Dialogs.Field<ComboBox>(form, "op_box").Visible);
             }
-        }
-        finally
-        {
-            Registry.LocalMachine.DeleteSubKeyTree(AppPaths + @"\11", false);
         }
     }
 }

@@ -14,6 +14,7 @@ public class DumpDeliveryTests : IDisposable
 {
     readonly string _folder = Path.Combine(Path.GetTempPath(), "mdh-" + Guid.NewGuid().ToString("N"));
     readonly string _dump, _log;
+    readonly SavedRegistryKey _settings = new SavedRegistryKey(Registry.CurrentUser, @"SOFTWARE\oblazo");
 
     public DumpDeliveryTests()
     {
@@ -27,7 +28,7 @@ public class DumpDeliveryTests : IDisposable
 
     public void Dispose()
     {
-        Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\oblazo", false);
+        _settings.Dispose();
         Directory.Delete(_folder, true);
     }
 

@@ -20,6 +20,12 @@ public class InstallerTests : IDisposable
     static readonly string Built = Path.GetFullPath(Path.Combine(Package, "../../../../../003_SyvaTia/bin/Debug/net48"));
     readonly string _folder = Path.Combine(Path.GetTempPath(), "setup-" + Guid.NewGuid().ToString("N"));
     readonly string _location, _user;
+    readonly SavedRegistryKey[] _keys =
+    {
+        new SavedRegistryKey(Registry.LocalMachine, @"Software\Microsoft\Windows\CurrentVersion\App Paths\oblazo.exe"),
+        new SavedRegistryKey(Registry.ClassesRoot, ".oblazo11n"),
+        new SavedRegistryKey(Registry.ClassesRoot, "oblazo11n"),
+    };
 
     public InstallerTests()
     {
@@ -40,7 +46,8 @@ public class InstallerTests : IDisposable
     public void Dispose()
     {
         Directory.Delete(_folder.Replace('\\', '/'), true);
-        Registry.LocalMachine.DeleteSubKeyTree(@"Software\Microsoft\Windows\CurrentVersion\App Paths\oblazo.exe", false);
+        foreach (var key in _keys)
+            key.Dispose();
     }
 
     static InstallerForm Wizard(Installer installer)

@@ -14,6 +14,9 @@ internal partial class Module1
     [DllImport("libc")]
     private static extern int munmap(nint address, nuint length);
 
+    [DllImport("libc", EntryPoint = "memmove")]
+    private static extern unsafe void* libc_memmove(void* destination, void* source, nuint count);
+
     private const uint RegionSize = 256u << 20;
     private static readonly object HeapLock = new object();
     private static readonly Dictionary<uint, Stack<nint>> FreeBlocks = new Dictionary<uint, Stack<nint>>();
@@ -78,11 +81,8 @@ internal partial class Module1
 
     internal static unsafe void fmb(void* pointer) => delete(pointer);
 
-    internal static unsafe void* memmove(void* destination, void* source, uint count)
-    {
-        Buffer.MemoryCopy(source, destination, count, count);
-        return destination;
-    }
+    /// <summary>The C library's memmove, which copies overlapping ranges in either direction.</summary>
+    internal static unsafe void* memmove(void* destination, void* source, uint count) => libc_memmove(destination, source, count);
 
     /// <summary>std::_Xbad_alloc</summary>
     internal static void foc() => throw new OutOfMemoryException("bad allocation");

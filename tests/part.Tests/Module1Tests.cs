@@ -132,6 +132,9 @@ public unsafe class Module1Tests
         *(int*)At(strings, 1, 4) = 11;
         Assert.Equal((nint)first + 12, (nint)Module1.CopyPointers((String_Base**)At(strings, 1, 4), (String_Base**)At(strings, 4, 4), first, null));
         Assert.Equal(new[] { 11, (int)text, (int)text }, new[] { *(int*)At(strings, 0, 4), *(int*)At(strings, 1, 4), *(int*)At(strings, 2, 4) });
+        *(int*)At(strings, 2, 4) = 22;
+        Assert.Equal((nint)first + 16, (nint)Module1.CopyPointers(first, (String_Base**)At(strings, 3, 4), (String_Base**)At(strings, 1, 4), null));
+        Assert.Equal(new[] { 11, 11, (int)text, 22 }, new[] { 0, 1, 2, 3 }.Select(i => *(int*)At(strings, i, 4)));
         Module1.Clear(strings);
         Module1.Tidy(strings);
         AssertReleased(strings);

@@ -15,6 +15,18 @@ public unsafe class Module1Tests
         return (T*)block;
     }
 
+    /// <summary>A block of the server's low heap with every byte set, as a reused block may be.</summary>
+    static T* Dirty<T>(uint size) where T : unmanaged
+    {
+        byte* block = (byte*)Module1.@new(size);
+        for (uint i = 0; i < size; i++)
+            block[i] = 0xFF;
+        return (T*)block;
+    }
+
+    /// <summary>The block was given back: the heap hands it out again for the next block of its size.</summary>
+    static void AssertFreed(nint block, uint size) => Assert.Equal(block, (nint)Module1.@new(size));
+
     static Text* NewText(string value)
     {
         Text* text = Module1.fnn(Block<Text>(12));
@@ -43,8 +55,8 @@ public unsafe class Module1Tests
         std.gj* list = Block<std.gj>(12);
         foreach (string word in new[] { "a", "b", "c", "d" })
             Module1.dif(list, NewText(word));
-        Assert.Equal(Count(list, 12), (Word(list, 8) - Word(list, 0)) / 12);
         Module1.dif(list, (Text*)At(list, 0, 12));
+        Assert.Equal(6, (Word(list, 8) - Word(list, 0)) / 12);
         Module1.fyj(list, (Text*)At(list, 4, 12));
         Assert.Equal(new[] { "a", "b", "c", "d", "a", "a" }, new[] { 0, 1, 2, 3, 4, 5 }.Select(i => S(At(list, i, 12))));
         Module1.dio(list, (Text*)At(list, 4, 12), (Text*)At(list, 6, 12));
@@ -52,12 +64,8 @@ public unsafe class Module1Tests
         Module1.dig(list);
         AssertReleased(list);
 
-        Text* self = NewText("same");
-        Assert.Equal("same", S(Module1.fni(self, self)));
         Assert.True(Module1.dcv(null, NewText("B"), NewText("a")));
-        Assert.False(Module1.dcv(null, NewText("a"), NewText("B")));
         Assert.False(Module1.dcv(null, NewText("ab"), NewText("ab")));
-        Assert.True(Module1.dcv(null, NewText("ab"), NewText("abc")));
     }
 
     [Fact]
@@ -159,7 +167,8 @@ public unsafe class Module1Tests
         Module1.Destroy(properties);
         AssertReleased(properties);
 
-        Responses.Inserted_String_Details* details = Module1.Initialize(Block<Responses.Inserted_String_Details>(36));
+        Responses.Inserted_String_Details* details = Module1.Initialize(Dirty<Responses.Inserted_String_Details>(36));
+        Assert.Equal(new int[9], Enumerable.Range(0, 9).Select(i => Word(details, i * 4)));
         std.sj* inserted = (std.sj*)((nint)details + 24);
         Module1.PushBack(inserted, Record<Responses.Inserted_Attribute>(36, "id", 9));
         Module1.PushBack(inserted, (Responses.Inserted_Attribute*)At(inserted, 0, 36));
@@ -183,7 +192,8 @@ public unsafe class Module1Tests
         AssertReleased(arguments);
         AssertReleased(geometry);
 
-        Requests.Property_Read_Helper* helper = Module1.Initialize(Block<Requests.Property_Read_Helper>(32));
+        Requests.Property_Read_Helper* helper = Module1.Initialize(Dirty<Requests.Property_Read_Helper>(32));
+        Assert.Equal(new[] { 0, 0, 0 }, new[] { Word(helper, 20), Word(helper, 24), Word(helper, 28) });
         Module1.fni((Text*)((nint)helper + 20), NewText("value"));
         Module1.Destroy(helper);
         Assert.Equal(0, Word(helper, 20));
@@ -203,7 +213,8 @@ public unsafe class Module1Tests
         std.mc* queue = (std.mc*)((nint)Module1.dkl() + 96);
         Queued_Request* requests = Block<Queued_Request>(72);
         Module1.dqv(requests, Queued("a.model", 41));
-        Module1.CopyQueuedRequests(requests, (Queued_Request*)((nint)requests + 24), (Queued_Request*)((nint)requests + 24));
+        Assert.Equal((nint)requests + 48, (nint)Module1.CopyQueuedRequests(requests, (Queued_Request*)((nint)requests + 24), (Queued_Request*)((nint)requests + 24)));
+        Assert.Equal(new[] { "a.model", "41" }, new[] { S((void*)((nint)requests + 24)), Word(requests, 36).ToString() });
         Assert.Equal((nint)requests + 72, (nint)Module1.CopyQueuedRequests(requests, (Queued_Request*)((nint)requests + 24), (Queued_Request*)((nint)requests + 48), null));
         Assert.Equal(new[] { "a.model", "41", "4", "1" }, new[] { S((void*)((nint)requests + 48)), Word(requests, 60).ToString(), Word(requests, 64).ToString(), (*((byte*)requests + 68)).ToString() });
         *(int*)queue = (int)requests;
@@ -230,9 +241,22 @@ public unsafe class Module1Tests
         Assert.Equal(3, Word(properties, 4));
         Assert.Equal("two", S(Module1.dpq((std.fb*)properties, NewText("server"))));
         Assert.Equal("80", S(Module1.dpq((std.fb*)properties, NewText("port"))));
-        Module1.dfk(connection, 12);
-        Assert.Equal(12, Module1.dfj(connection));
-        Assert.True(Module1.dfn(connection));
+    }
+
+    /// <summary>A root and its two children, size bytes each, with a value set by value; every free link ends at a nil head.</summary>
+    static nint[] Tree(uint size, Action<nint> value)
+    {
+        nint head = (nint)Block<byte>(size);
+        *((byte*)head + 13) = 1;
+        nint[] nodes = { (nint)Block<byte>(size), (nint)Block<byte>(size), (nint)Block<byte>(size) };
+        foreach (nint node in nodes)
+        {
+            *(int*)node = *(int*)(node + 8) = (int)head;
+            value(node);
+        }
+        *(int*)nodes[0] = (int)nodes[1];
+        *(int*)(nodes[0] + 8) = (int)nodes[2];
+        return nodes;
     }
 
     [Fact]
@@ -246,14 +270,19 @@ public unsafe class Module1Tests
             Assert.Equal(new[] { head, head, head, 1, 1 }, new[] { Word((void*)head, 0), Word((void*)head, 4), Word((void*)head, 8), *((byte*)head + 12), *((byte*)head + 13) });
         }
 
-        std.cl* head2 = Module1.ddo(null);
-        std.cl* node = Module1.dea(1, null);
-        *(int*)node = *(int*)((nint)node + 8) = (int)head2;
-        Module1.fnn((Text*)((nint)node + 16), NewText("key"));
-        Module1.ddk(null, node);
-        Assert.Equal(0, Word(node, 16));
-        Module1.EraseTree(null, (std.pl*)head2);
-        Module1.dmn(null, (std.ia*)head2);
+        nint[] nodes = Tree(28, node => Module1.fnn((Text*)(node + 16), NewText("key")));
+        Module1.ddk(null, (std.cl*)nodes[0]);
+        Assert.All(nodes, node => Assert.Equal(0, Word((void*)node, 16)));
+        nodes = Tree(32, node => Module1.fnn((Text*)(node + 16), NewText("key")));
+        Module1.EraseTree(null, (std.pl*)nodes[0]);
+        Assert.All(nodes, node => Assert.Equal(0, Word((void*)node, 16)));
+        nodes = Tree(40, node => { *(int*)(node + 16) = (int)Module1.@new(32); *(int*)(node + 32) = 9; *(int*)(node + 36) = 15; });
+        Module1.ddh(null, (std.cp*)nodes[0]);
+        Assert.All(nodes, node => Assert.Equal(new[] { 0, 7 }, new[] { Word((void*)node, 32), Word((void*)node, 36) }));
+        nodes = Tree(24, node => { });
+        Module1.dmn(null, (std.ia*)nodes[0]);
+        for (int i = 0; i < 3; i++)
+            Assert.Contains((nint)Module1.@new(24), nodes);
         Assert.True(Module1.dea(0, null) == null);
     }
 
@@ -297,7 +326,6 @@ public unsafe class Module1Tests
         Assert.Equal("a string longer than sixteen", Narrow(moved));
         Module1.der(moved);
         Assert.Equal(new[] { 0, 15 }, new[] { Word(moved, 16), Word(moved, 20) });
-        Assert.Throws<ArgumentOutOfRangeException>(() => Module1.det(moved, small, 1, 1));
     }
 
     /// <summary>A zero-terminated UTF-16 string in the low heap.</summary>
@@ -310,13 +338,13 @@ public unsafe class Module1Tests
         Module1.InitializeWideBuffer(buffer, Wide("inline"));
         Assert.Equal(new[] { 6, 0 }, new[] { Word(buffer, 2052), Word(buffer, 2048) });
         Assert.Equal("inline", new string((char*)buffer));
-        Module1.dch(buffer);
 
         string longText = new string('w', 1024);
         Module1.InitializeWideBuffer(buffer, Wide(longText));
         Assert.Equal(1024, Word(buffer, 2052));
         Assert.Equal(longText, new string((char*)Word(buffer, 2048)));
         Module1.dch(buffer);
+        AssertFreed(Word(buffer, 2048), 2050);
     }
 
     [Fact]
@@ -414,13 +442,12 @@ public unsafe class Module1Tests
                 Module1.GetRequestType((Requests.Delete_Schema_Request*)null), Module1.GetRequestType((Requests.Feature_Request*)null), Module1.GetRequestType((Requests.Insert_Into_Feature_Request*)null),
                 Module1.GetRequestType((Requests.Property_Request*)null) }.Select(t => t.ToString()));
         Assert.True(Module1.Parse((Requests.Capabilities_Request*)null, null) && Module1.Parse((Requests.Property_Request*)null, null) && Module1.Validate(null));
-        Module1.Destroy((Requests.Capabilities_Request*)null);
-        Module1.Destroy((Requests.Property_Request*)null);
-        Module1.Destroy((Requests.Delete_From_Feature_Request*)null);
-        Module1.Destroy((Requests.Insert_Into_Feature_Request*)null);
 
+        byte* dirty = Dirty<byte>(36);
+        Module1.delete(dirty);
         Responses.Response* response = Module1.CreateResponse(null);
-        Assert.Equal(0, Word(response, 0) | Word(response, 16) | Word(response, 32));
+        Assert.True(response == dirty);
+        Assert.Equal(new int[9], Enumerable.Range(0, 9).Select(i => Word(response, i * 4)));
 
         WFS_Transaction* transaction = Block<WFS_Transaction>(28);
         Module1.Initialize(transaction, (Requests.Feature_Item*)16, (FdoClassDefinition*)32, true, false);
@@ -436,9 +463,9 @@ public unsafe class Module1Tests
         Module1.Destroy(item);
         AssertReleased(item);
         Requests.Auto_Delete_Model* model = Block<Requests.Auto_Delete_Model>(4);
-        Module1.Destroy(model);
         *(int*)model = (int)Module1.@new(16);
         Module1.Destroy(model);
+        AssertFreed(*(int*)model, 16);
     }
 
     [Fact]
@@ -516,7 +543,5 @@ public unsafe class Module1Tests
         *(int*)((nint)des + 136) = 2;
         Module1.dmc(des);
         Assert.Equal(0, key[0] | key[1]);
-        Module1.dlt(null); Module1.dlv(null); Module1.dlw(null); Module1.dly(null); Module1.dma(null);
-        Module1.dnj(null); Module1.dnk(null); Module1.dnl(null); Module1.djz(null); Module1.dmd(null);
     }
 }

@@ -15,7 +15,7 @@ namespace MiniDumpHandler
 		public int PostMode = 1;
 		/// <summary>True when the last request failed or was not answered with a success</summary>
 		public bool Error = false;
-		/// <summary>"host:port"; empty or DEFAULTPROXY = the system proxy, NOPROXY = connect directly</summary>
+		/// <summary>"host:port"; empty or DEFAULTPROXY = the system proxy</summary>
 		public string ProxyAddress = "";
 		public string ProxyUsername = "";
 		public string ProxyPassword = "";
@@ -43,9 +43,7 @@ namespace MiniDumpHandler
 			{
 				HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 				request.Method = "POST";
-				if ( ProxyAddress.StartsWith("NOPROXY") )
-					request.Proxy = null;
-				else if ( ProxyAddress != "" && !ProxyAddress.StartsWith("DEFAULTPROXY") )
+				if ( ProxyAddress != "" && !ProxyAddress.StartsWith("DEFAULTPROXY") )
 					request.Proxy = new WebProxy(ProxyAddress);
 				if ( request.Proxy != null && !string.IsNullOrEmpty(ProxyUsername) )
 					request.Proxy.Credentials = new NetworkCredential(ProxyUsername, ProxyPassword);

@@ -108,7 +108,9 @@ namespace MiniDumpHandler
 						txtProxyPort.Text    = iPort.ToString();
 						chkUseProxy.Checked  = true;
 					}
+					objSettings.Close();
 				}
+				objKey.Close();
 			}
 
             if (string.IsNullOrEmpty(txtProxyAddress.Text) && string.IsNullOrEmpty(txtProxyPort.Text))

@@ -16,7 +16,7 @@ namespace MiniDumpHandler
 		/// <summary>
 		/// Web address to post the dump to
 		/// </summary>
-        static public string strWebAddress = "http://crashreports.example/web_mail/aspx/upload_email_5a.aspx";
+        static public string strWebAddress = "https://crashreports.example/web_mail/aspx/upload_email_5a.aspx";
 		/// <summary>
 		/// Email address to send the dump to
 		/// </summary>
@@ -136,7 +136,9 @@ namespace MiniDumpHandler
 						int    iPort      = int.Parse(objSettings.GetValue("Port").ToString());
 						if ( strAddress.StartsWith("NOPROXY") == false )
 							objProxy = new ProxyDetails(strAddress, iPort);
+						objSettings.Close();
 					}
+					objKey.Close();
 				}
 			}
 
@@ -156,7 +158,8 @@ namespace MiniDumpHandler
 					objSettings.Close();
 					objKey.Close();
 				}
-				objHTTP.ProxyAddress = objProxy.Address + ":" + objProxy.Port.ToString();
+				if ( objProxy.Address.StartsWith("NOPROXY") == false )
+					objHTTP.ProxyAddress = objProxy.Address + ":" + objProxy.Port.ToString();
 				if ( objProxy.UseCredentials )
 				{
 					objHTTP.ProxyUsername = objProxy.UserName;
@@ -200,15 +203,20 @@ namespace MiniDumpHandler
 			if ( objKey == null )
 				return null;
 			RegistryKey objSettings = objKey.OpenSubKey("ProxySettings");
+			objKey.Close();
 			if ( objSettings == null )
 				return null;
 			string strAddress = objSettings.GetValue("Address").ToString();
 			int    iPort      = int.Parse(objSettings.GetValue("Port").ToString());
 			if ( strAddress.StartsWith("NOPROXY") == true )
+			{
+				objSettings.Close();
 				return null;
+			}
 			//Check credentials flag
 			ProxyDetails objProxy = new ProxyDetails(strAddress, iPort);
 			object strUseCredentials = objSettings.GetValue("UsesCredentials");
+			objSettings.Close();
 			if ( strUseCredentials == null )
 				return objProxy;
 			if ( strUseCredentials.ToString() != "1" )

@@ -1,19 +1,25 @@
 // Stand-in for the crash report upload server, which can't be had here. A small HTTP server on
 // 127.0.0.1 that takes a multipart POST whether it comes as a proxy receives it (absolute URL in
-// the request line) or directly, saves each file part and text field into a folder, answers 200
-// and prints one line per request.
+// the request line, or an HTTPS tunnel: CONNECT, then TLS with the certificate that
+// stubs/host-setup.sh makes for the server's host) or directly, saves each file part and text field
+// into a folder, answers 200 and prints one line per request.
 //   mono UploadServer.exe <port> <folder>
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 
 namespace UploadServer
 {
 	public static class Program
 	{
+		/// <summary>The server's certificate and key, made by stubs/host-setup.sh</summary>
+		public const string Certificate = "/etc/ssl/private/crashreports.example.pfx";
+
 		public static void Main(string[] args)
 		{
 			TcpListener listener = new TcpListener(IPAddress.Loopback, int.Parse(args[0]));
@@ -37,6 +43,15 @@ namespace UploadServer
 			Dictionary<string, string> headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 			for (string line = ReadLine(stream); line != ""; line = ReadLine(stream))
 				headers[line.Substring(0, line.IndexOf(':'))] = line.Substring(line.IndexOf(':') + 1).Trim();
+			if (requestLine.StartsWith("CONNECT "))
+			{
+				stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 Connection established\r\n\r\n"), 0, 39);
+				using (SslStream tunnel = new SslStream(stream))
+				{
+					tunnel.AuthenticateAsServer(new X509Certificate2(Certificate, ""));
+					return requestLine + " -> " + Handle(tunnel, folder);
+				}
+			}
 			if (headers.ContainsKey("Expect"))
 				stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n"), 0, 25);
 			string length;

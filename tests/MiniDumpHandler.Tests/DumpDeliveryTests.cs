@@ -74,7 +74,8 @@ public class DumpDeliveryTests : IDisposable
 
         Assert.True(DumpDelivery.SendByEmail(new Form(), _dump, _log, "11.00.1.2", "V11", proxy));
 
-        Assert.StartsWith("POST " + DumpDelivery.strWebAddress + " ", request.Result);
+        var address = new Uri(DumpDelivery.strWebAddress);
+        Assert.StartsWith("CONNECT " + address.Host + ":443 HTTP/1.1 -> POST " + address.PathAndQuery + " ", request.Result);
         string received = Path.Combine(_folder, "received");
         Assert.Equal(File.ReadAllBytes(_dump), File.ReadAllBytes(Path.Combine(received, "crash.dmp")));
         Assert.Equal(File.ReadAllText(_log), File.ReadAllText(Path.Combine(received, "crash.log")));
@@ -153,17 +154,26 @@ public class DumpDeliveryTests : IDisposable
     }
 
     [Fact]
-    public void ConnectionErrorForm_RetryWithoutProxy_DeletesTheSavedSettings()
+    public void ConnectionErrorForm_RetryWithoutProxy_DeletesTheSavedSettingsAndSendsTheSystemWay()
     {
         SaveProxy("127.0.0.1", ClosedPort().ToString(), "0");
-        using (var form = new ConnectionErrorForm(_dump, _log, "11.00", "V11"))
+        IWebProxy system = WebRequest.DefaultWebProxy;
+        var request = Serve(out int port);
+        WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", port);
+        try
         {
-            form.Show();
-            Dialogs.Field<CheckBox>(form, "chkUseProxy").Checked = false;
-            Assert.Equal(new[] { "Unable to send data! Please check your connection and try again!" },
-                Dialogs.Answer(() => Dialogs.Click(form, "butRetry_Click"), Dialogs.Reply(DialogResult.OK)));
-            Assert.Null(Registry.CurrentUser.OpenSubKey(@"SOFTWARE\oblazo\ProxySettings"));
+            using (var form = new ConnectionErrorForm(_dump, _log, "11.00", "V11"))
+            {
+                form.Show();
+                Dialogs.Field<CheckBox>(form, "chkUseProxy").Checked = false;
+                Assert.Equal(new[] { "The crash data has been sent! Thank you!" },
+                    Dialogs.Answer(() => Dialogs.Click(form, "butRetry_Click"), Dialogs.Reply(DialogResult.OK)));
+                Application.DoEvents(); // takes the quit that the sent message's Shutdown posts
+                Assert.Contains("8 parts saved", request.Result);
+                Assert.Null(Registry.CurrentUser.OpenSubKey(@"SOFTWARE\oblazo\ProxySettings"));
+            }
         }
+        finally { WebRequest.DefaultWebProxy = system; }
     }
 
     [Fact]

@@ -57,6 +57,7 @@ namespace SyvaTia
             process.Start();
             // Blocks until regasm exits, so the two libraries are registered one after the other.
             process.WaitForExit();
+            process.Dispose();
         }
 
 
@@ -116,14 +117,16 @@ namespace SyvaTia
                 string ext_reg_path = "." + file_type;
                 // The extension key's default value names the file type, and that type's
                 // shell\open\command says what opens it.
-                Registry.ClassesRoot.CreateSubKey(ext_reg_path).SetValue("", file_type);
+                using (RegistryKey ext_key = Registry.ClassesRoot.CreateSubKey(ext_reg_path))
+                    ext_key.SetValue("", file_type);
 
                 //Add extension runtime command
                 string file_command_reg_path = string.Format(@"{0}\shell\open\command", file_type);
                 // "%1" is quoted so documents whose paths contain spaces reach the utility as one
                 // argument.
                 string command_string = string.Format("\"{0}\" \"%1\"", nodes_utility_dest);
-                Registry.ClassesRoot.CreateSubKey(file_command_reg_path).SetValue("", command_string, RegistryValueKind.String);
+                using (RegistryKey command_key = Registry.ClassesRoot.CreateSubKey(file_command_reg_path))
+                    command_key.SetValue("", command_string, RegistryValueKind.String);
             }
             catch {
                 //Ignored
@@ -139,19 +142,23 @@ namespace SyvaTia
             to_run = Path.Combine(package_path, "vcredist_2005_sp1_x86.exe");
             redistrbutable_process = Process.Start(to_run, "/Q");
             redistrbutable_process.WaitForExit();
+            redistrbutable_process.Dispose();
             to_run = Path.Combine(package_path, "vcredist_2008_x86.exe");
             redistrbutable_process = Process.Start(to_run, "/qb!");
             redistrbutable_process.WaitForExit();
+            redistrbutable_process.Dispose();
             // The x64 runtime runs only when this installer runs as a 64-bit process. The x86
             // runtimes always run.
             if (Environment.Is64BitProcess) {
                 to_run = Path.Combine(package_path, "vcredist_x64.exe");
                 redistrbutable_process = Process.Start(to_run, "/install /quiet /norestart");
                 redistrbutable_process.WaitForExit();
+                redistrbutable_process.Dispose();
             }
             to_run = Path.Combine(package_path, "vcredist_x86.exe");
             redistrbutable_process = Process.Start(to_run, "/install /quiet /norestart");
             redistrbutable_process.WaitForExit();
+            redistrbutable_process.Dispose();
 
             return base.AfterCopyFiles();
         }

@@ -31,8 +31,8 @@ namespace SyvaTia
         }
 
         /// <summary>
-        /// Rejects an empty path or one holding characters from Path.GetInvalidPathChars. Any other
-        /// text is accepted as a folder path.
+        /// Rejects an empty path, one holding characters from Path.GetInvalidPathChars, or one whose
+        /// folder can't be created. Any other text is accepted as a folder path.
         /// </summary>
         public bool ValidateTarget()
         {
@@ -52,9 +52,15 @@ namespace SyvaTia
             }
 
             // Passing validation creates the folder straight away, before any file is copied, so
-            // backing out later leaves it on disk.
+            // backing out later leaves it on disk. A folder that can't be created fails it.
             if (!Directory.Exists(work_area)) {
-                Directory.CreateDirectory(work_area);
+                try {
+                    Directory.CreateDirectory(work_area);
+                }
+                catch (Exception ex) {
+                    MessageBox.Show(this, "Unable to create user area! Error :- " + ex.Message, InstallerGlobals.InstallerName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return false;
+                }
             }
 
             return true;

@@ -119,7 +119,7 @@ public class InstallerTests : IDisposable
     }
 
     [Fact]
-    public void Location_MustEndWithTheProductFolder_AndHaveTheSpace()
+    public void Location_MustEndWithTheProductFolder_BeOnADrive_AndHaveTheSpace()
     {
         InstallerManager.Instance.Start(new Installer(), new string[0]).Dispose();
         var panel = new PickLocationPanel();
@@ -133,14 +133,25 @@ public class InstallerTests : IDisposable
         typeof(PickLocationPanel).GetField("_total_space", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(panel, long.MaxValue);
         var shown = Dialogs.Answer(() => Assert.False(panel.ValidatePanel()), Dialogs.Reply(DialogResult.OK));
         Assert.Equal(new[] { "There is not enough space available at that location!" }, shown);
+
+        InstallerGlobals.InstallationLocation = "relative";
+        panel = new PickLocationPanel();
+        panel.InstallerLocation = @"relative\oblazo\12dmodel\11.00";
+        shown = Dialogs.Answer(() => Assert.False(panel.ValidatePanel()), Dialogs.Reply(DialogResult.OK));
+        Assert.Equal(new[] { "The installation path must be a full path on a drive!" }, shown);
     }
 
     [Fact]
-    public void UserArea_RefusesAnEmptyPath_AndCreatesTheFolder()
+    public void UserArea_RefusesAnEmptyPathOrOneItCannotCreate_AndCreatesTheFolder()
     {
+        new Installer();
         var pane = new UserAreaPane();
         pane.UserArea = "";
         Assert.Equal(new[] { "Please define your user area" }, Dialogs.Answer(() => Assert.False(pane.ValidateTarget()), Dialogs.Reply(DialogResult.OK)));
+        File.WriteAllText(Path.Combine(_folder, "file"), "");
+        pane.UserArea = Path.Combine(_folder, "file", "user");
+        var shown = Dialogs.Answer(() => Assert.False(pane.ValidateTarget()), Dialogs.Reply(DialogResult.OK));
+        Assert.StartsWith("Unable to create user area! Error :- ", Assert.Single(shown));
         pane.UserArea = _user;
         Assert.True(pane.ValidateTarget());
         Assert.True(Directory.Exists(_user));

@@ -53,9 +53,14 @@ namespace SyvaTia.PickLocation
 
         private void SetAvailable() {
             // Free space is for the drive holding the chosen path; for example, D:\Apps checks
-            // D:\.
-            DriveInfo drive_info = new DriveInfo(Path.GetPathRoot(location_box.Text));
-            space_available_label.Text = String.Format(new FileSizeFormatProvider(), "{0:fs}", drive_info.AvailableFreeSpace);
+            // D:\. A path on no drive (empty, relative or a network share) shows none.
+            try {
+                DriveInfo drive_info = new DriveInfo(Path.GetPathRoot(location_box.Text));
+                space_available_label.Text = String.Format(new FileSizeFormatProvider(), "{0:fs}", drive_info.AvailableFreeSpace);
+            }
+            catch (ArgumentException) {
+                space_available_label.Text = "";
+            }
         }
 
         public bool ValidatePanel() {
@@ -76,7 +81,14 @@ namespace SyvaTia.PickLocation
                 return false;
             }
 
-            DriveInfo drive_info = new DriveInfo(Path.GetPathRoot(location_box.Text));
+            DriveInfo drive_info;
+            try {
+                drive_info = new DriveInfo(Path.GetPathRoot(location_box.Text));
+            }
+            catch (ArgumentException) {
+                MessageBox.Show("The installation path must be a full path on a drive!", InstallerGlobals.InstallerName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return false;
+            }
             // This compares against the uncompressed archive size only. The space taken by
             // redistributables or the user area is not counted.
             if (drive_info.AvailableFreeSpace < _total_space) {

@@ -115,6 +115,7 @@ namespace DordaLor
                 return false;
             }
             path = application_subKey.GetValue("UserPath", "").ToString();
+            application_subKey.Close();
             if (string.IsNullOrEmpty(path))
             {
                 return false;
@@ -323,12 +324,12 @@ namespace DordaLor
                         XmlNodeList node_list = GetNodes(source);
                         XmlNode destination_nodes = null;
                         destination_nodes = mod_file.LastChild.SelectSingleNode("td:nodes", nsmgr);
-                        // The existing children are snapshotted before RemoveAll, so the imported
-                        // entries can be spliced in ahead of them and the whole list re-attached
-                        // in order. For example, existing [a, b] and new [x, y] become [x, y, a,
-                        // b].
+                        // The existing children are snapshotted and removed (the element keeps its
+                        // attributes), so the imported entries can be spliced in ahead of them and
+                        // the whole list re-attached in order. For example, existing [a, b] and
+                        // new [x, y] become [x, y, a, b].
                         List<XmlNode> nodes = destination_nodes.ChildNodes.OfType<XmlNode>().ToList();
-                        destination_nodes.RemoveAll();
+                        nodes.ForEach(child => destination_nodes.RemoveChild(child));
                         // index grows with each insert, so the new entries keep their source order
                         // instead of landing reversed at the front.
                         int index = 0;
@@ -416,8 +417,8 @@ namespace DordaLor
         /// <summary>
         /// Copies file to the first free name of the form stem.N.ext, counting N from 1. For
         /// example, nodes.4d goes to nodes.1.4d, or to nodes.2.4d if that already exists. Returns
-        /// null when file is missing. A failed copy is swallowed and the chosen name is still
-        /// returned, so callers cannot tell whether the copy succeeded.
+        /// null when file is missing. A failed copy is thrown on to the caller, so the file is not
+        /// overwritten without its backup.
         /// </summary>
         private string Backup(string file)
         {
@@ -456,7 +457,7 @@ namespace DordaLor
             }
             catch
             {
-                // nothing to do.
+                throw;
             }
             return name;
         }

@@ -73,13 +73,23 @@ public class InstallNodesFormTests : IDisposable
     }
 
     [Fact]
-    public void Replace_AnsweredNo_LeavesTheFile()
+    public void Replace_AnsweredNoOrWhenTheBackupFails_LeavesTheFile()
     {
         ExistingDestination(Nodes("a"));
         var form = Form(0);
         Dialogs.Answer(() => Dialogs.Click(form, "instal_button_Click"), Dialogs.Reply(DialogResult.No));
         Assert.Equal(new[] { "a" }, Names(_destination));
         Assert.False(File.Exists(Path.Combine(_folder, "user", "nodes.1.4d")));
+
+        // A name as long as a file's may be: the backup's name (".1" more) can't be made
+        string longest = Path.Combine(_folder, "user", new string('n', 252) + ".4d");
+        File.Copy(_destination, longest);
+        Dialogs.Field<TextBox>(form, "existing_file_box").Text = longest;
+        var shown = Dialogs.Answer(() => Dialogs.Click(form, "instal_button_Click"),
+            Dialogs.Reply(DialogResult.Yes), Dialogs.Reply(DialogResult.OK));
+        Assert.Equal("Unable to update target nodes file! Is the file being used by oblazo Model already?", shown[1]);
+        Assert.Equal(new[] { "a" }, Names(longest));
+        Assert.False(form.IsDisposed);
     }
 
     [Fact]

@@ -9,7 +9,7 @@ internal static unsafe class Program
     /// <summary>A Text in the low heap, as the server makes them.</summary>
     private static Text* NewText(string value)
     {
-        Text* text = Module1.fnn((Text*)Module1.@new(12u));
+        Text* text = Module1.Initialize((Text*)Module1.@new(12u));
         Module1.SetText(text, value);
         return text;
     }
@@ -22,22 +22,22 @@ internal static unsafe class Program
         std.gj* list = (std.gj*)Module1.@new(12u);
         *(int*)list = *(int*)((nint)list + 4) = *(int*)((nint)list + 8) = 0;
         foreach (string word in new[] { "alpha", "beta", "gamma", "delta" })
-            Module1.dif(list, NewText(word));
-        Module1.dif(list, (Text*)*(int*)list);
+            Module1.PushBack(list, NewText(word));
+        Module1.PushBack(list, (Text*)*(int*)list);
         int count = (*(int*)((nint)list + 4) - *(int*)list) / 12;
         Console.Write("list of " + count + " texts (room for " + (*(int*)((nint)list + 8) - *(int*)list) / 12 + "):");
         for (int i = 0; i < count; i++)
             Console.Write(" " + Read((Text*)(*(int*)list + i * 12)));
         Console.WriteLine();
-        Module1.dig(list);
+        Module1.Destroy(list);
 
         // A connection's property set with one key set twice.
-        Property_Set* properties = Module1.dpl((Property_Set*)Module1.@new(8u));
-        Module1.dpm(properties, NewText("server"), NewText("first.example"));
-        Module1.dpm(properties, NewText("port"), NewText("8080"));
-        Module1.dpm(properties, NewText("server"), NewText("second.example"));
+        Property_Set* properties = Module1.Initialize((Property_Set*)Module1.@new(8u));
+        Module1.SetProperty(properties, NewText("server"), NewText("first.example"));
+        Module1.SetProperty(properties, NewText("port"), NewText("8080"));
+        Module1.SetProperty(properties, NewText("server"), NewText("second.example"));
         Console.WriteLine("property set of " + *(int*)((nint)properties + 4) + " keys: server = "
-            + Read(Module1.dpq((std.fb*)properties, NewText("server"))) + ", port = " + Read(Module1.dpq((std.fb*)properties, NewText("port"))));
+            + Read(Module1.FindOrInsert((std.fb*)properties, NewText("server"))) + ", port = " + Read(Module1.FindOrInsert((std.fb*)properties, NewText("port"))));
 
         // A log line and a log file.
         string file = Path.GetTempFileName();
@@ -50,7 +50,7 @@ internal static unsafe class Program
 
         // A request's type, and the server's new response for a model.
         Console.WriteLine("request type: " + Module1.GetRequestType((Requests.Capabilities_Request*)Module1.@new(4u)));
-        Responses.Response* response = Module1.dkz(Module1.dkl(), NewText("design.model"));
+        Responses.Response* response = Module1.SetModel(Module1.GetServer(), NewText("design.model"));
         Console.WriteLine("new response at 0x" + ((nint)response).ToString("x") + " for model " + Read((Text*)Module1.current_project));
     }
 }

@@ -13,9 +13,9 @@ internal partial class Module1
         Queued_Request* target = destination;
         for (Queued_Request* source = first; source != last; source = (Queued_Request*)((nint)source + 24))
         {
-            // The Text at offset 0 is copied through fni; the ints at 12 and 16 and the byte at 20
+            // The Text at offset 0 is copied through Assign; the ints at 12 and 16 and the byte at 20
             // are copied as plain values.
-            fni((Text*)target, (Text*)source);
+            Assign((Text*)target, (Text*)source);
             *(int*)((nint)target + 12) = *(int*)((nint)source + 12);
             *(int*)((nint)target + 16) = *(int*)((nint)source + 16);
             *(byte*)((nint)target + 20) = *(byte*)((nint)source + 20);
@@ -27,12 +27,12 @@ internal partial class Module1
     internal static unsafe Queued_Request* CopyQueuedRequests(Queued_Request* first, Queued_Request* last, Queued_Request* destination, std.me* allocator)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-        return drp(first, last, destination, allocator, tag);
+        return CopyQueuedRequests(first, last, destination, allocator, tag);
     }
 
     internal static unsafe void RegisterExitHandler()
     {
-        _atexit_m((delegate*<void>)(&drt));
+        _atexit_m((delegate*<void>)(&ReleaseProject));
     }
 
     internal static unsafe void Destroy(Line_3d* line)
@@ -61,12 +61,12 @@ internal partial class Module1
 
     internal static unsafe void Destroy(oo* holder)
     {
-        dsw(holder);
+        Release(holder);
     }
 
     internal static unsafe void Destroy(FdoCurveStringCollection* collection)
     {
-        dta((mm*)collection);
+        Release((mm*)collection);
     }
 
     /// <summary>
@@ -79,7 +79,7 @@ internal partial class Module1
 
     internal static unsafe void Destroy(FdoLineStringCollection* collection)
     {
-        dts((mh*)collection);
+        Release((mh*)collection);
     }
 
     internal static unsafe int GetCount(mh* collection)
@@ -89,7 +89,7 @@ internal partial class Module1
 
     internal static unsafe void Destroy(FdoPointCollection* collection)
     {
-        duk((mi*)collection);
+        Release((mi*)collection);
     }
 
     internal static unsafe int GetCount(mi* collection)
@@ -99,7 +99,7 @@ internal partial class Module1
 
     internal static unsafe void Destroy(FdoCurvePolygonCollection* collection)
     {
-        dvc((mo*)collection);
+        Release((mo*)collection);
     }
 
     internal static unsafe int GetCount(mo* collection)
@@ -109,7 +109,7 @@ internal partial class Module1
 
     internal static unsafe void Destroy(FdoPolygonCollection* collection)
     {
-        dvu((ml*)collection);
+        Release((ml*)collection);
     }
 
     internal static unsafe int GetCount(ml* collection)
@@ -119,7 +119,7 @@ internal partial class Module1
 
     internal static unsafe void Destroy(FdoRingCollection* collection)
     {
-        dwm((mn*)collection);
+        Release((mn*)collection);
     }
 
     internal static unsafe int GetCount(mn* collection)
@@ -129,7 +129,7 @@ internal partial class Module1
 
     internal static unsafe void Destroy(FdoLinearRingCollection* collection)
     {
-        dxe((mj*)collection);
+        Release((mj*)collection);
     }
 
     internal static unsafe int GetCount(mj* collection)
@@ -139,7 +139,7 @@ internal partial class Module1
 
     internal static unsafe void Destroy(FdoCurveSegmentCollection* collection)
     {
-        dxw((mk*)collection);
+        Release((mk*)collection);
     }
 
     internal static unsafe int GetCount(mk* collection)
@@ -149,7 +149,7 @@ internal partial class Module1
 
     internal static unsafe void Destroy(FdoDirectPositionCollection* collection)
     {
-        dyo((lt*)collection);
+        Release((lt*)collection);
     }
 
     internal static unsafe int GetCount(lt* collection)
@@ -204,7 +204,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool ParseFilter(WFS_Connection* connection, Text* filter, Text* error, std.bu* elements, Requests.WFS.WFS_Feature_Request* cur_request, Pipes.Connected_Pipe* pipe)
     {
-        return fay((Schemas*)((nint)connection + 116), filter, error, (Connection*)connection, elements, cur_request, pipe);
+        return ParseFilter((Schemas*)((nint)connection + 116), filter, error, (Connection*)connection, elements, cur_request, pipe);
     }
 
     /// <summary>
@@ -228,7 +228,7 @@ internal partial class Module1
     {
         if (*(int*)vector != 0)
         {
-            fmd((std._Container_base0*)vector);
+            OrphanAll((std._Container_base0*)vector);
             DestroyRange(vector, (Function*)(*(int*)vector), (Function*)(*(int*)((nint)vector + 4)));
             delete((void*)*(int*)vector);
             *(int*)vector = 0;
@@ -250,13 +250,13 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Function elements are 52 bytes apart and each is destroyed by eca.
+    /// Function elements are 52 bytes apart and each is destroyed with Destroy(Function*).
     /// </summary>
     internal static unsafe void DestroyRange(std.oy* vector, Function* first, Function* last)
     {
         for (Function* current = first; current != last; current = (Function*)((nint)current + 52))
         {
-            eca(current);
+            Destroy(current);
         }
     }
 
@@ -273,13 +273,13 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Head and size are zeroed first, then the head is replaced by the node ebq returns.
+    /// Head and size are zeroed first, then the head is replaced by the node AllocateHead returns.
     /// </summary>
     internal static unsafe std.pe* InitializeContainer(std.pe* container, std.pd* comparer)
     {
         *(int*)container = 0;
         *(int*)((nint)container + 4) = 0;
-        *(int*)container = (int)ebq(container);
+        *(int*)container = (int)AllocateHead(container);
         return container;
     }
 
@@ -297,7 +297,7 @@ internal partial class Module1
             std.pl* left = (std.pl*)(*(int*)node);
             // The Text at offset 16 is released before the node memory, so its own storage is not
             // lost.
-            fny((Text*)((nint)node + 16));
+            Destroy((Text*)((nint)node + 16));
             delete((void*)node);
             node = left;
         }
@@ -307,7 +307,7 @@ internal partial class Module1
     {
         *(int*)container = 0;
         *(int*)((nint)container + 4) = 0;
-        *(int*)container = (int)ebr(container);
+        *(int*)container = (int)AllocateHead(container);
         return container;
     }
 
@@ -333,7 +333,7 @@ internal partial class Module1
             // memory. A count of zero returns null without allocating.
             if (56512727u < count || (memory = @new(count * 76u)) == null)
             {
-                foc();
+                ThrowBadAlloc();
                 return null;
             }
         }
@@ -349,7 +349,7 @@ internal partial class Module1
             // wrap to 0.
             if (134217727u < count || (memory = @new(count * 32u)) == null)
             {
-                foc();
+                ThrowBadAlloc();
                 return null;
             }
         }
@@ -360,12 +360,12 @@ internal partial class Module1
     {
         if (*(int*)vector != 0)
         {
-            fmd((std._Container_base0*)vector);
+            OrphanAll((std._Container_base0*)vector);
             Argument* last = (Argument*)(*(int*)((nint)vector + 4));
             // Argument elements are 40 bytes apart.
             for (Argument* current = (Argument*)(*(int*)vector); current != last; current = (Argument*)((nint)current + 40))
             {
-                ecd(current, 0u);
+                Destroy(current, 0u);
             }
             delete((void*)*(int*)vector);
             *(int*)vector = 0;
@@ -378,7 +378,7 @@ internal partial class Module1
     {
         for (Argument* current = first; current != last; current = (Argument*)((nint)current + 40))
         {
-            ecd(current, 0u);
+            Destroy(current, 0u);
         }
     }
 
@@ -403,7 +403,7 @@ internal partial class Module1
 
     internal static unsafe void SetFeatureClass(WFS_Transaction* transaction, Text* feature_class)
     {
-        fni((Text*)((nint)transaction + 4), feature_class);
+        Assign((Text*)((nint)transaction + 4), feature_class);
     }
 
     /// <summary>
@@ -445,7 +445,7 @@ internal partial class Module1
         {
             // Leaves room for the terminator. A 1024-character string takes (1024 + 1) * 2 = 2050
             // bytes.
-            void* memory = fmc((uint)(length + 1 << 1));
+            void* memory = NewArray((uint)(length + 1 << 1));
             *(int*)((nint)buffer + 2048) = (int)memory;
             char* source = t;
             void* target = memory;
@@ -476,12 +476,12 @@ internal partial class Module1
         uint end = (uint)(*(int*)((nint)vector + 4));
         if ((nuint)value < end && (uint)(*(int*)vector) <= (nuint)value)
         {
-            // The index counts 4-byte elements and is taken before edi can move the storage.
+            // The index counts 4-byte elements and is taken before Reserve can move the storage.
             nint index = (nint)value - *(int*)vector >> 2;
             // Growth happens only when end has reached capacity, and always by one element.
             if ((int)end == *(int*)((nint)vector + 8))
             {
-                edi(vector, 1u);
+                Reserve(vector, 1u);
             }
             WFS_Transaction** source = (WFS_Transaction**)(index * 4 + *(int*)vector);
             WFS_Transaction** target = (WFS_Transaction**)(*(int*)((nint)vector + 4));
@@ -508,10 +508,10 @@ internal partial class Module1
         else
         {
             // The value lies outside the storage, so growth cannot move it and it is read after
-            // edi.
+            // Reserve.
             if ((int)end == *(int*)((nint)vector + 8))
             {
-                edi(vector, 1u);
+                Reserve(vector, 1u);
             }
             WFS_Transaction** target = (WFS_Transaction**)(*(int*)((nint)vector + 4));
             if (target != null)
@@ -528,13 +528,13 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void Clear(std.px* vector)
     {
-        fmd((std._Container_base0*)vector);
+        OrphanAll((std._Container_base0*)vector);
         *(int*)((nint)vector + 4) = *(int*)vector;
     }
 
     internal static unsafe void Destroy(qd* container)
     {
-        edk(container);
+        Release(container);
     }
 
     /// <summary>
@@ -544,7 +544,7 @@ internal partial class Module1
     {
         if (*(int*)vector != 0)
         {
-            fmd((std._Container_base0*)vector);
+            OrphanAll((std._Container_base0*)vector);
             delete((void*)*(int*)vector);
             *(int*)vector = 0;
             *(int*)((nint)vector + 4) = 0;
@@ -595,12 +595,12 @@ internal partial class Module1
 
     internal static unsafe void Destroy(Requests.String_Attribute* attribute)
     {
-        fny((Text*)attribute);
+        Destroy((Text*)attribute);
     }
 
     internal static unsafe void Destroy(std.qf* container)
     {
-        eez(container);
+        Release(container);
     }
 
     internal static unsafe void Destroy(std.lf* vector)
@@ -609,7 +609,7 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Same scheme as the pointer append, with 28-byte elements copied by efl. The index needs a
+    /// Same scheme as the pointer append, with 28-byte elements copied by Initialize. The index needs a
     /// division because 28 is no power of two. Example: an element 56 bytes past the start has
     /// index 2.
     /// </summary>
@@ -621,7 +621,7 @@ internal partial class Module1
             nint index = ((nint)value - *(int*)vector) / 28;
             if ((int)end == *(int*)((nint)vector + 8))
             {
-                efa(vector, 1u);
+                Reserve(vector, 1u);
             }
             Requests.String_Attribute* source = (Requests.String_Attribute*)(index * 28 + *(int*)vector);
             Requests.String_Attribute* target = (Requests.String_Attribute*)(*(int*)((nint)vector + 4));
@@ -630,7 +630,7 @@ internal partial class Module1
             {
                 if (target != null)
                 {
-                    efl(target, source);
+                    Initialize(target, source);
                 }
                 constructed = true;
             }
@@ -647,7 +647,7 @@ internal partial class Module1
         {
             if ((int)end == *(int*)((nint)vector + 8))
             {
-                efa(vector, 1u);
+                Reserve(vector, 1u);
             }
             Requests.String_Attribute* target = (Requests.String_Attribute*)(*(int*)((nint)vector + 4));
             bool constructed = false;
@@ -655,7 +655,7 @@ internal partial class Module1
             {
                 if (target != null)
                 {
-                    efl(target, value);
+                    Initialize(target, value);
                 }
                 constructed = true;
             }
@@ -684,7 +684,7 @@ internal partial class Module1
     {
         if (*(int*)vector != 0)
         {
-            fmd((std._Container_base0*)vector);
+            OrphanAll((std._Container_base0*)vector);
             DestroyRange(vector, (Requests.String_Attribute*)(*(int*)vector), (Requests.String_Attribute*)(*(int*)((nint)vector + 4)));
             delete((void*)*(int*)vector);
             *(int*)vector = 0;
@@ -697,7 +697,7 @@ internal partial class Module1
     {
         if (*(int*)vector != 0)
         {
-            fmd((std._Container_base0*)vector);
+            OrphanAll((std._Container_base0*)vector);
             delete((void*)*(int*)vector);
             *(int*)vector = 0;
             *(int*)((nint)vector + 4) = 0;
@@ -709,12 +709,12 @@ internal partial class Module1
     {
         if (*(int*)vector != 0)
         {
-            fmd((std._Container_base0*)vector);
+            OrphanAll((std._Container_base0*)vector);
             Requests.Geometry_Data* last = (Requests.Geometry_Data*)(*(int*)((nint)vector + 4));
             // Geometry_Data elements are 16 bytes apart.
             for (Requests.Geometry_Data* current = (Requests.Geometry_Data*)(*(int*)vector); current != last; current = (Requests.Geometry_Data*)((nint)current + 16))
             {
-                efp(current, 0u);
+                Destroy(current, 0u);
             }
             delete((void*)*(int*)vector);
             *(int*)vector = 0;
@@ -727,7 +727,7 @@ internal partial class Module1
     {
         for (Requests.String_Attribute* current = first; current != last; current = (Requests.String_Attribute*)((nint)current + 28))
         {
-            fny((Text*)current);
+            Destroy((Text*)current);
         }
     }
 
@@ -739,7 +739,7 @@ internal partial class Module1
 
     internal static unsafe void Destroy(Requests.Capabilities_Request* request)
     {
-        emz((Requests.Request*)request);
+        Destroy((Requests.Request*)request);
     }
 
     internal static unsafe Requests.Request_Type GetRequestType(Requests.Capabilities_Request* request)
@@ -757,14 +757,14 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// A zero handle means there is nothing to release, so ftu is skipped.
+    /// A zero handle means there is nothing to release, so ReleaseModel is skipped.
     /// </summary>
     internal static unsafe void Destroy(Requests.Auto_Delete_Model* model)
     {
         uint handle = (uint)(*(int*)model);
         if (handle != 0u)
         {
-            ftu(current_project, handle);
+            ReleaseModel(current_project, handle);
         }
     }
 
@@ -774,7 +774,7 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Allocates 36 bytes and constructs the response with dia. If dia throws, the finally block
+    /// Allocates 36 bytes and constructs the response with Initialize. If Initialize throws, the finally block
     /// frees the memory. A failed allocation returns null without constructing anything.
     /// </summary>
     internal static unsafe Responses.Response* CreateResponse(Requests.Commit_Request* request)
@@ -786,7 +786,7 @@ internal partial class Module1
         {
             if (memory != null)
             {
-                response = dia(memory);
+                response = Initialize(memory);
             }
             else
             {
@@ -816,7 +816,7 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Same scheme as the other pointer append, growing through ehh.
+    /// Same scheme as the other pointer append, growing through Reserve.
     /// </summary>
     internal static unsafe void PushBack(std.lw* vector, String_Base** value)
     {
@@ -826,7 +826,7 @@ internal partial class Module1
             nint index = (nint)value - *(int*)vector >> 2;
             if ((int)end == *(int*)((nint)vector + 8))
             {
-                ehh(vector, 1u);
+                Reserve(vector, 1u);
             }
             String_Base** source = (String_Base**)(index * 4 + *(int*)vector);
             String_Base** target = (String_Base**)(*(int*)((nint)vector + 4));
@@ -852,7 +852,7 @@ internal partial class Module1
         {
             if ((int)end == *(int*)((nint)vector + 8))
             {
-                ehh(vector, 1u);
+                Reserve(vector, 1u);
             }
             String_Base** target = (String_Base**)(*(int*)((nint)vector + 4));
             if (target != null)
@@ -885,7 +885,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void Clear(std.lw* vector)
     {
-        fmd((std._Container_base0*)vector);
+        OrphanAll((std._Container_base0*)vector);
         *(int*)((nint)vector + 4) = *(int*)vector;
     }
 
@@ -893,7 +893,7 @@ internal partial class Module1
     {
         if (*(int*)vector != 0)
         {
-            fmd((std._Container_base0*)vector);
+            OrphanAll((std._Container_base0*)vector);
             delete((void*)*(int*)vector);
             *(int*)vector = 0;
             *(int*)((nint)vector + 4) = 0;
@@ -905,7 +905,7 @@ internal partial class Module1
     {
         *(int*)container = 0;
         *(int*)((nint)container + 4) = 0;
-        *(int*)container = (int)ehv((std.rh*)container);
+        *(int*)container = (int)AllocateHead((std.rh*)container);
         return container;
     }
 
@@ -932,7 +932,7 @@ internal partial class Module1
             // 59652323 * 72 = 4,294,967,256 is the last size that fits in 32 bits.
             if (59652323u < count || (memory = @new(count * 72u)) == null)
             {
-                foc();
+                ThrowBadAlloc();
                 return null;
             }
         }
@@ -966,7 +966,7 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Same scheme with 64-byte elements copied by eix, so the index is a shift by 6.
+    /// Same scheme with 64-byte elements copied by Initialize, so the index is a shift by 6.
     /// </summary>
     internal static unsafe void PushBack(std.rn* vector, Requests.Data_Property* value)
     {
@@ -976,7 +976,7 @@ internal partial class Module1
             nint index = (nint)value - *(int*)vector >> 6;
             if ((int)end == *(int*)((nint)vector + 8))
             {
-                ejg(vector, 1u);
+                Reserve(vector, 1u);
             }
             Requests.Data_Property* source = (Requests.Data_Property*)(index * 64 + *(int*)vector);
             Requests.Data_Property* target = (Requests.Data_Property*)(*(int*)((nint)vector + 4));
@@ -985,7 +985,7 @@ internal partial class Module1
             {
                 if (target != null)
                 {
-                    eix(target, source);
+                    Initialize(target, source);
                 }
                 constructed = true;
             }
@@ -1002,7 +1002,7 @@ internal partial class Module1
         {
             if ((int)end == *(int*)((nint)vector + 8))
             {
-                ejg(vector, 1u);
+                Reserve(vector, 1u);
             }
             Requests.Data_Property* target = (Requests.Data_Property*)(*(int*)((nint)vector + 4));
             bool constructed = false;
@@ -1010,7 +1010,7 @@ internal partial class Module1
             {
                 if (target != null)
                 {
-                    eix(target, value);
+                    Initialize(target, value);
                 }
                 constructed = true;
             }
@@ -1027,14 +1027,14 @@ internal partial class Module1
 
     internal static unsafe void Destroy(std.rp* container)
     {
-        ejj(container);
+        Release(container);
     }
 
     internal static unsafe void Tidy(std.rn* vector)
     {
         if (*(int*)vector != 0)
         {
-            fmd((std._Container_base0*)vector);
+            OrphanAll((std._Container_base0*)vector);
             DestroyRange(vector, (Requests.Data_Property*)(*(int*)vector), (Requests.Data_Property*)(*(int*)((nint)vector + 4)));
             delete((void*)*(int*)vector);
             *(int*)vector = 0;
@@ -1047,7 +1047,7 @@ internal partial class Module1
     {
         for (Requests.Data_Property* current = first; current != last; current = (Requests.Data_Property*)((nint)current + 64))
         {
-            eiy(current);
+            Destroy(current);
         }
     }
 
@@ -1063,7 +1063,7 @@ internal partial class Module1
 
     internal static unsafe void Destroy(Requests.Delete_From_Feature_Request* request)
     {
-        ege((Requests.Commit_Request*)request);
+        Destroy((Requests.Commit_Request*)request);
     }
 
     internal static unsafe Requests.Request_Type GetRequestType(Requests.Delete_From_Feature_Request* request)
@@ -1086,18 +1086,18 @@ internal partial class Module1
     /// </summary>
     internal static unsafe Requests.Property_Read_Helper* Initialize(Requests.Property_Read_Helper* helper)
     {
-        fnn((Text*)((nint)helper + 20));
+        Initialize((Text*)((nint)helper + 20));
         return helper;
     }
 
     internal static unsafe void Destroy(Requests.Property_Read_Helper* helper)
     {
-        fny((Text*)((nint)helper + 20));
+        Destroy((Text*)((nint)helper + 20));
     }
 
     internal static unsafe void Destroy(Requests.Insert_Into_Feature_Request* request)
     {
-        ege((Requests.Commit_Request*)request);
+        Destroy((Requests.Commit_Request*)request);
     }
 
     internal static unsafe Requests.Request_Type GetRequestType(Requests.Insert_Into_Feature_Request* request)
@@ -1111,7 +1111,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe Responses.Inserted_String_Details* Initialize(Responses.Inserted_String_Details* details)
     {
-        fnb((Uid*)details);
+        Initialize((Uid*)details);
         std.sj* attributes = (std.sj*)((nint)details + 24);
         *(int*)attributes = 0;
         *(int*)((nint)attributes + 4) = 0;
@@ -1125,7 +1125,7 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Same scheme with 36-byte elements copied by eme.
+    /// Same scheme with 36-byte elements copied by Initialize.
     /// </summary>
     internal static unsafe void PushBack(std.sj* vector, Responses.Inserted_Attribute* value)
     {
@@ -1135,7 +1135,7 @@ internal partial class Module1
             nint index = ((nint)value - *(int*)vector) / 36;
             if ((int)end == *(int*)((nint)vector + 8))
             {
-                emj(vector, 1u);
+                Reserve(vector, 1u);
             }
             Responses.Inserted_Attribute* source = (Responses.Inserted_Attribute*)(index * 36 + *(int*)vector);
             Responses.Inserted_Attribute* target = (Responses.Inserted_Attribute*)(*(int*)((nint)vector + 4));
@@ -1144,7 +1144,7 @@ internal partial class Module1
             {
                 if (target != null)
                 {
-                    eme(target, source);
+                    Initialize(target, source);
                 }
                 constructed = true;
             }
@@ -1161,7 +1161,7 @@ internal partial class Module1
         {
             if ((int)end == *(int*)((nint)vector + 8))
             {
-                emj(vector, 1u);
+                Reserve(vector, 1u);
             }
             Responses.Inserted_Attribute* target = (Responses.Inserted_Attribute*)(*(int*)((nint)vector + 4));
             bool constructed = false;
@@ -1169,7 +1169,7 @@ internal partial class Module1
             {
                 if (target != null)
                 {
-                    eme(target, value);
+                    Initialize(target, value);
                 }
                 constructed = true;
             }
@@ -1188,11 +1188,11 @@ internal partial class Module1
     {
         if (*(int*)vector != 0)
         {
-            fmd((std._Container_base0*)vector);
+            OrphanAll((std._Container_base0*)vector);
             Responses.Inserted_Attribute* last = (Responses.Inserted_Attribute*)(*(int*)((nint)vector + 4));
             for (Responses.Inserted_Attribute* current = (Responses.Inserted_Attribute*)(*(int*)vector); current != last; current = (Responses.Inserted_Attribute*)((nint)current + 36))
             {
-                emo(current, 0u);
+                Destroy(current, 0u);
             }
             delete((void*)*(int*)vector);
             *(int*)vector = 0;
@@ -1203,7 +1203,7 @@ internal partial class Module1
 
     internal static unsafe void Destroy(Requests.Property_Request* request)
     {
-        emz((Requests.Request*)request);
+        Destroy((Requests.Request*)request);
     }
 
     internal static unsafe Requests.Request_Type GetRequestType(Requests.Property_Request* request)
@@ -1229,8 +1229,8 @@ internal partial class Module1
     {
         if (*(int*)vector != 0)
         {
-            fmd((std._Container_base0*)vector);
-            dir(vector, (Responses.Conn_Property*)*(int*)vector, (Responses.Conn_Property*)*(int*)((nint)vector + 4));
+            OrphanAll((std._Container_base0*)vector);
+            DestroyRange(vector, (Responses.Conn_Property*)*(int*)vector, (Responses.Conn_Property*)*(int*)((nint)vector + 4));
             delete((void*)*(int*)vector);
             *(int*)vector = 0;
             *(int*)((nint)vector + 4) = 0;

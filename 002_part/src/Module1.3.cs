@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 internal partial class Module1
 {
     private static unsafe Project* _current_project;
-    private static unsafe FDOServer* _avk;
+    private static unsafe FDOServer* _server;
 
     private static unsafe void Clear(void* block, uint size)
     {
@@ -33,25 +33,25 @@ internal partial class Module1
     /// <summary>
     /// The server, created once, with its Request_Queue at 96 pointed back to it.
     /// </summary>
-    internal static unsafe FDOServer* avk
+    internal static unsafe FDOServer* server
     {
         get
         {
-            if (_avk == null)
+            if (_server == null)
             {
                 FDOServer* server = (FDOServer*)@new(152u);
                 Clear(server, 152u);
-                dqp((Request_Queue*)((nint)server + 96), server);
-                _avk = server;
+                SetServer((Request_Queue*)((nint)server + 96), server);
+                _server = server;
             }
-            return _avk;
+            return _server;
         }
     }
 
     // A Text is 12 bytes: a UTF-16 buffer from @new at 0 (0 when empty), the length at 4 and the
     // capacity at 8.
 
-    internal static unsafe Text* fnn(Text* self)
+    internal static unsafe Text* Initialize(Text* self)
     {
         *(int*)self = 0;
         *(int*)((nint)self + 4) = 0;
@@ -59,15 +59,15 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe Text* fnn(Text* self, Text* source)
+    internal static unsafe Text* Initialize(Text* self, Text* source)
     {
-        return fni(fnn(self), source);
+        return Assign(Initialize(self), source);
     }
 
     /// <summary>
     /// Assigns a copy of source; assigning a Text to itself leaves it as it is.
     /// </summary>
-    internal static unsafe Text* fni(Text* self, Text* source)
+    internal static unsafe Text* Assign(Text* self, Text* source)
     {
         if (self == source)
             return self;
@@ -77,27 +77,27 @@ internal partial class Module1
         {
             buffer = (char*)@new((uint)(length + 1) * 2u);
             if (buffer == null)
-                foc();
+                ThrowBadAlloc();
             memmove(buffer, (void*)*(int*)source, (uint)length * 2u);
             buffer[length] = '\0';
         }
-        fny(self);
+        Destroy(self);
         *(int*)self = (int)buffer;
         *(int*)((nint)self + 4) = length;
         *(int*)((nint)self + 8) = length;
         return self;
     }
 
-    internal static unsafe void fny(Text* self)
+    internal static unsafe void Destroy(Text* self)
     {
         delete((void*)*(int*)self);
-        fnn(self);
+        Initialize(self);
     }
 
     /// <summary>
     /// 1 when left sorts before right, comparing the characters' codes, else 0.
     /// </summary>
-    internal static unsafe int fma(Text* left, Text* right)
+    internal static unsafe int Less(Text* left, Text* right)
     {
         int leftLength = *(int*)((nint)left + 4);
         int rightLength = *(int*)((nint)right + 4);
@@ -113,7 +113,7 @@ internal partial class Module1
 
     internal static unsafe void SetText(Text* self, string value)
     {
-        fny(self);
+        Destroy(self);
         char* buffer = (char*)@new((uint)(value.Length + 1) * 2u);
         for (int i = 0; i < value.Length; i++)
             buffer[i] = value[i];
@@ -127,13 +127,13 @@ internal partial class Module1
 
     private static unsafe void CopyRecord(void* self, void* source, uint size)
     {
-        fnn((Text*)self, (Text*)source);
+        Initialize((Text*)self, (Text*)source);
         memmove((void*)((nint)self + 12), (void*)((nint)source + 12), size - 12u);
     }
 
     private static unsafe void DestroyRecord(void* self, uint flags)
     {
-        fny((Text*)self);
+        Destroy((Text*)self);
         if ((flags & 1u) != 0u)
             delete(self);
     }
@@ -141,56 +141,56 @@ internal partial class Module1
     /// <summary>
     /// Provider_Details owns the Texts at 0, 12 and 24, and a byte at 36.
     /// </summary>
-    internal static unsafe Provider_Details* dfo(Provider_Details* self, Provider_Details* source)
+    internal static unsafe Provider_Details* Initialize(Provider_Details* self, Provider_Details* source)
     {
-        fnn((Text*)self, (Text*)source);
-        fnn((Text*)((nint)self + 12), (Text*)((nint)source + 12));
-        fnn((Text*)((nint)self + 24), (Text*)((nint)source + 24));
+        Initialize((Text*)self, (Text*)source);
+        Initialize((Text*)((nint)self + 12), (Text*)((nint)source + 12));
+        Initialize((Text*)((nint)self + 24), (Text*)((nint)source + 24));
         *(byte*)((nint)self + 36) = *(byte*)((nint)source + 36);
         return self;
     }
 
-    internal static unsafe void dgx(Provider_Details* self, uint flags)
+    internal static unsafe void Destroy(Provider_Details* self, uint flags)
     {
-        fny((Text*)((nint)self + 12));
-        fny((Text*)((nint)self + 24));
+        Destroy((Text*)((nint)self + 12));
+        Destroy((Text*)((nint)self + 24));
         DestroyRecord(self, flags);
     }
 
-    internal static unsafe Responses.Conn_Property* dis(Responses.Conn_Property* self, Responses.Conn_Property* source)
+    internal static unsafe Responses.Conn_Property* Initialize(Responses.Conn_Property* self, Responses.Conn_Property* source)
     {
         CopyRecord(self, source, 56u);
         return self;
     }
 
-    internal static unsafe Requests.Data_Property* eix(Requests.Data_Property* self, Requests.Data_Property* source)
+    internal static unsafe Requests.Data_Property* Initialize(Requests.Data_Property* self, Requests.Data_Property* source)
     {
         CopyRecord(self, source, 64u);
         return self;
     }
 
-    internal static unsafe Requests.String_Attribute* efl(Requests.String_Attribute* self, Requests.String_Attribute* source)
+    internal static unsafe Requests.String_Attribute* Initialize(Requests.String_Attribute* self, Requests.String_Attribute* source)
     {
         CopyRecord(self, source, 28u);
         return self;
     }
 
-    internal static unsafe Responses.Inserted_Attribute* eme(Responses.Inserted_Attribute* self, Responses.Inserted_Attribute* source)
+    internal static unsafe Responses.Inserted_Attribute* Initialize(Responses.Inserted_Attribute* self, Responses.Inserted_Attribute* source)
     {
         CopyRecord(self, source, 36u);
         return self;
     }
 
-    internal static unsafe void did(Responses.Conn_Property* self) => DestroyRecord(self, 0u);
-    internal static unsafe void eiy(Requests.Data_Property* self) => DestroyRecord(self, 0u);
-    internal static unsafe void emo(Responses.Inserted_Attribute* self, uint flags) => DestroyRecord(self, flags);
-    internal static unsafe void eca(Function* self) => DestroyRecord(self, 0u);
-    internal static unsafe void ecd(Argument* self, uint flags) => DestroyRecord(self, flags);
+    internal static unsafe void Destroy(Responses.Conn_Property* self) => DestroyRecord(self, 0u);
+    internal static unsafe void Destroy(Requests.Data_Property* self) => DestroyRecord(self, 0u);
+    internal static unsafe void Destroy(Responses.Inserted_Attribute* self, uint flags) => DestroyRecord(self, flags);
+    internal static unsafe void Destroy(Function* self) => DestroyRecord(self, 0u);
+    internal static unsafe void Destroy(Argument* self, uint flags) => DestroyRecord(self, flags);
 
     /// <summary>
     /// Geometry_Data owns nothing; flags 1 frees its block.
     /// </summary>
-    internal static unsafe void efp(Requests.Geometry_Data* self, uint flags)
+    internal static unsafe void Destroy(Requests.Geometry_Data* self, uint flags)
     {
         if ((flags & 1u) != 0u)
             delete(self);
@@ -209,43 +209,43 @@ internal partial class Module1
             Console.Out.WriteLine(new string(' ', indent) + line);
     }
 
-    internal static unsafe void fnk(Stream_oblazo* stream)
+    internal static unsafe void Destroy(Stream_oblazo* stream)
     {
         Console.Out.Flush();
     }
 
-    internal static unsafe void fnx(int value)
+    internal static unsafe void Release(int value)
     {
         delete((void*)value);
     }
 
-    internal static unsafe Uid* fnb(Uid* self)
+    internal static unsafe Uid* Initialize(Uid* self)
     {
         Clear(self, 24u);
         return self;
     }
 
-    internal static unsafe void fos(Callback_Base* self)
+    internal static unsafe void Destroy(Callback_Base* self)
     {
     }
 
-    internal static unsafe void emz(Requests.Request* self)
+    internal static unsafe void Destroy(Requests.Request* self)
     {
     }
 
-    internal static unsafe void ege(Requests.Commit_Request* self)
+    internal static unsafe void Destroy(Requests.Commit_Request* self)
     {
     }
 
-    internal static unsafe Responses.Response* dia(Responses.Response* self)
+    internal static unsafe Responses.Response* Initialize(Responses.Response* self)
     {
         Clear(self, 36u);
         return self;
     }
 
-    internal static unsafe void fox(Project* project, Text* model)
+    internal static unsafe void SetModel(Project* project, Text* model)
     {
-        fni((Text*)project, model);
+        Assign((Text*)project, model);
     }
 
     internal static unsafe void fpk(Project* project, int value)
@@ -253,7 +253,7 @@ internal partial class Module1
         *(int*)((nint)project + 12) = value;
     }
 
-    internal static unsafe void ftu(Project* project, uint handle)
+    internal static unsafe void ReleaseModel(Project* project, uint handle)
     {
         delete((void*)handle);
     }
@@ -262,7 +262,7 @@ internal partial class Module1
     /// A Request_Queue holds a vector of 24-byte Queued_Requests at 0; the task id is the int at 12.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool drb(Request_Queue* self, int task_id)
+    internal static unsafe bool HasTask(Request_Queue* self, int task_id)
     {
         for (nint item = *(int*)self; item != *(int*)((nint)self + 4); item += 24)
         {
@@ -273,18 +273,18 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Run at exit (dfa): releases the server's request queue.
+    /// Run at exit (RegisterServerExitHandler): releases the server's request queue.
     /// </summary>
-    internal static unsafe void dfb()
+    internal static unsafe void ReleaseServerQueue()
     {
-        drc((std.mc*)((nint)avk + 96));
+        Destroy((std.mc*)((nint)server + 96));
     }
 
     /// <summary>
     /// Run at exit (RegisterExitHandler): releases the current project's model name.
     /// </summary>
-    internal static unsafe void drt()
+    internal static unsafe void ReleaseProject()
     {
-        fny((Text*)current_project);
+        Destroy((Text*)current_project);
     }
 }

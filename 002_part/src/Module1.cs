@@ -5,18 +5,18 @@ using std;
 
 internal partial class Module1
 {
-    internal static unsafe void czk(Colour* self)
+    internal static unsafe void Destroy(Colour* self)
     {
     }
 
-    internal static unsafe void czt(Message_Log_Messages* self)
+    internal static unsafe void Destroy(Message_Log_Messages* self)
     {
-        fnk((Stream_oblazo*)self);
+        Destroy((Stream_oblazo*)self);
     }
 
-    internal static unsafe void czu(Error_Log_Messages* self)
+    internal static unsafe void Destroy(Error_Log_Messages* self)
     {
-        fnk((Stream_oblazo*)self);
+        Destroy((Stream_oblazo*)self);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -26,13 +26,13 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool dak(Base_Mapping* self, Element* elem)
+    internal static unsafe bool AcceptsElement(Base_Mapping* self, Element* elem)
     {
         return true;
     }
 
     /// <summary>
-    /// Base default for every value type is Not_Supported. dag answers false, and dak accepts any
+    /// Base default for every value type is Not_Supported. dag answers false, and AcceptsElement accepts any
     /// element.
     /// </summary>
     internal static unsafe Attribute_Mapping_Status dan(Base_Mapping* self, int* value)
@@ -90,12 +90,12 @@ internal partial class Module1
         return Attribute_Mapping_Status.Not_Supported;
     }
 
-    internal static unsafe Attribute_Mapping_Type dat(Attribute_Mapping* self)
+    internal static unsafe Attribute_Mapping_Type GetMappingType(Attribute_Mapping* self)
     {
         return Attribute_Mapping_Type.Attribute;
     }
 
-    internal static unsafe Attributes* daw(Attribute_Mapping* self)
+    internal static unsafe Attributes* GetAttributes(Attribute_Mapping* self)
     {
         int element = *(int*)((nint)self + 4);
         // The element pointer is held as a 32-bit value at offset 4, and its attributes start 24
@@ -109,7 +109,7 @@ internal partial class Module1
     internal static unsafe void daf(Base_Mapping* self)
     {
     }
-    internal static unsafe void dah(Base_Mapping* self, Element* elem)
+    internal static unsafe void SetElement(Base_Mapping* self, Element* elem)
     {
         *(int*)((nint)self + 4) = (int)elem;
     }
@@ -118,36 +118,36 @@ internal partial class Module1
     /// Copies from self into copy: the Text fields at 8, 20 and 36 and the byte at 32. The element
     /// pointer at offset 4 is not copied.
     /// </summary>
-    internal static unsafe void daq(Base_Mapping* self, Base_Mapping* copy)
+    internal static unsafe void CopyTo(Base_Mapping* self, Base_Mapping* copy)
     {
-        fni((Text*)((nint)copy + 8), (Text*)((nint)self + 8));
-        fni((Text*)((nint)copy + 20), (Text*)((nint)self + 20));
+        Assign((Text*)((nint)copy + 8), (Text*)((nint)self + 8));
+        Assign((Text*)((nint)copy + 20), (Text*)((nint)self + 20));
         *(byte*)((nint)copy + 32) = *(byte*)((nint)self + 32);
-        fni((Text*)((nint)copy + 36), (Text*)((nint)self + 36));
+        Assign((Text*)((nint)copy + 36), (Text*)((nint)self + 36));
     }
 
-    internal static unsafe Attribute_Mapping_Type dbg(Property_Mapping* self)
+    internal static unsafe Attribute_Mapping_Type GetMappingType(Property_Mapping* self)
     {
         return Attribute_Mapping_Type.Property;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool dbk(Property_Mapping* self, TD.TiXmlNode* node)
+    internal static unsafe bool Parse(Property_Mapping* self, TD.TiXmlNode* node)
     {
-        return daj((Base_Mapping*)self, node);
+        return Parse((Base_Mapping*)self, node);
     }
 
     /// <summary>
     /// Setting a new element also zeroes the field at offset 52, so that value never carries over
     /// from the previous element.
     /// </summary>
-    internal static unsafe void dbs(Vertex_Attribute_Mapping* self, Element* elem)
+    internal static unsafe void SetElement(Vertex_Attribute_Mapping* self, Element* elem)
     {
         *(int*)((nint)self + 4) = (int)elem;
         *(int*)((nint)self + 52) = 0;
     }
 
-    internal static unsafe Attribute_Mapping_Type dbv(Vertex_Attribute_Mapping* self)
+    internal static unsafe Attribute_Mapping_Type GetMappingType(Vertex_Attribute_Mapping* self)
     {
         return Attribute_Mapping_Type.Vertex;
     }
@@ -155,47 +155,47 @@ internal partial class Module1
     /// <summary>
     /// Same reset as the vertex mapping. The order of the two stores does not matter.
     /// </summary>
-    internal static unsafe void dcd(Segment_Attribute_Mapping* self, Element* elem)
+    internal static unsafe void SetElement(Segment_Attribute_Mapping* self, Element* elem)
     {
         *(int*)((nint)self + 52) = 0;
         *(int*)((nint)self + 4) = (int)elem;
     }
 
-    internal static unsafe Attribute_Mapping_Type dcf(Segment_Attribute_Mapping* self)
+    internal static unsafe Attribute_Mapping_Type GetMappingType(Segment_Attribute_Mapping* self)
     {
         return Attribute_Mapping_Type.Segment;
     }
 
-    internal static unsafe void dch(bz* self)
+    internal static unsafe void Destroy(bz* self)
     {
         // The buffer pointer sits at offset 2048 and is freed only when it is set.
         char* buffer = (char*)*(int*)((nint)self + 2048);
         if (buffer != null)
         {
-            fmb((void*)buffer);
+            DeleteArray((void*)buffer);
         }
     }
 
-    internal static unsafe void dci(std.bt* self)
+    internal static unsafe void Destroy(std.bt* self)
     {
-        dcs(self);
+        Tidy(self);
     }
 
     /// <summary>
     /// Clears but keeps the capacity: the end is set back to the start and the storage stays
     /// allocated.
     /// </summary>
-    internal static unsafe void dck(std.bt* self)
+    internal static unsafe void Clear(std.bt* self)
     {
-        fmd((std._Container_base0*)self);
+        OrphanAll((std._Container_base0*)self);
         *(int*)((nint)self + 4) = *(int*)self;
     }
 
     /// <summary>
     /// Appends an Element pointer (4-byte entries). An alias into the storage is turned into an
-    /// index, shifted by 2 because each entry is 4 bytes, before dct may move the storage.
+    /// index, shifted by 2 because each entry is 4 bytes, before Reserve may move the storage.
     /// </summary>
-    internal static unsafe void dcl(std.bu* self, Element** _Val)
+    internal static unsafe void PushBack(std.bu* self, Element** _Val)
     {
         uint last = (uint)*(int*)((nint)self + 4);
         bool inside = (nuint)_Val < last && (uint)*(int*)self <= (nuint)_Val;
@@ -203,7 +203,7 @@ internal partial class Module1
         {
             nint index = ((nint)_Val - *(int*)self) >> 2;
             if ((int)last == *(int*)((nint)self + 8))
-                dct(self, 1u);
+                Reserve(self, 1u);
             Element** source = (Element**)(index * 4 + *(int*)self);
             Element** slot = (Element**)*(int*)((nint)self + 4);
             bool constructed = false;
@@ -222,7 +222,7 @@ internal partial class Module1
         else
         {
             if ((int)last == *(int*)((nint)self + 8))
-                dct(self, 1u);
+                Reserve(self, 1u);
             Element** slot = (Element**)*(int*)((nint)self + 4);
             if (slot != null)
                 *slot = *_Val;
@@ -230,12 +230,12 @@ internal partial class Module1
         *(int*)((nint)self + 4) += 4;
     }
 
-    internal static unsafe void dco(std.ce* self)
+    internal static unsafe void FreeHead(std.ce* self)
     {
         delete((void*)*(int*)self);
     }
 
-    internal static unsafe void dcp(std.cf* self)
+    internal static unsafe void FreeHead(std.cf* self)
     {
         delete((void*)*(int*)self);
     }
@@ -244,11 +244,11 @@ internal partial class Module1
     /// A null start means nothing was ever allocated, so there is nothing to free. After freeing,
     /// all three pointers are zeroed so a repeat call returns early.
     /// </summary>
-    internal static unsafe void dcs(std.bt* self)
+    internal static unsafe void Tidy(std.bt* self)
     {
         if (*(int*)self == 0)
             return;
-        fmd((std._Container_base0*)self);
+        OrphanAll((std._Container_base0*)self);
         delete((void*)*(int*)self);
         *(int*)self = 0;
         *(int*)((nint)self + 4) = 0;
@@ -256,43 +256,43 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool dcv(std.cj* self, Text* _Left, Text* _Right)
+    internal static unsafe bool Less(std.cj* self, Text* _Left, Text* _Right)
     {
-        return fma(_Left, _Right) != 0;
+        return Less(_Left, _Right) != 0;
     }
 
     /// <summary>
     /// The head and size are zeroed first, so the object is in a defined state even if the head
-    /// allocation in ddo fails. The head node has to exist before any insert.
+    /// allocation in AllocateHead fails. The head node has to exist before any insert.
     /// </summary>
-    internal static unsafe std.cf* ddb(std.cf* self, std.cj* comparer, std.ck* _Al)
+    internal static unsafe std.cf* InitializeContainer(std.cf* self, std.cj* comparer, std.ck* _Al)
     {
         *(int*)self = 0;
         *(int*)((nint)self + 4) = 0;
-        *(int*)self = (int)ddo((std.cm*)self);
+        *(int*)self = (int)AllocateHead((std.cm*)self);
         return self;
     }
 
-    internal static unsafe void ddc(std.cm* self, std.cl* _Pnode)
+    internal static unsafe void FreeNode(std.cm* self, std.cl* _Pnode)
     {
         delete((void*)_Pnode);
     }
 
-    internal static unsafe std.co* ddd(std.co* self, std.cl* _Pnode, std.cn* _Plist)
+    internal static unsafe std.co* InitializeIterator(std.co* self, std.cl* _Pnode, std.cn* _Plist)
     {
         *(int*)self = (int)_Pnode;
         return self;
     }
 
-    internal static unsafe std.cg* ddg(std.cg* self, std.ck* _Al)
+    internal static unsafe std.cg* InitializeContainer(std.cg* self, std.ck* _Al)
     {
         *(int*)self = 0;
         *(int*)((nint)self + 4) = 0;
-        *(int*)self = (int)ddo((std.cm*)self);
+        *(int*)self = (int)AllocateHead((std.cm*)self);
         return self;
     }
 
-    internal static unsafe void ddh(std.ca* self, std.cp* _Rootnode)
+    internal static unsafe void EraseTree(std.ca* self, std.cp* _Rootnode)
     {
         std.cp* node = _Rootnode;
         // Frees a subtree while recursing on one side only. It recurses into the child at offset 8
@@ -300,57 +300,57 @@ internal partial class Module1
         // offset 13 is nonzero; that node is never freed here.
         while (*(sbyte*)((nint)node + 13) == 0)
         {
-            ddh(self, (std.cp*)*(int*)((nint)node + 8));
+            EraseTree(self, (std.cp*)*(int*)((nint)node + 8));
             node = (std.cp*)*(int*)node;
             // The value at offset 16 is destroyed before its node's memory is released.
-            dep((std.bo*)((nint)_Rootnode + 16), true, 0u);
+            Tidy((std.bo*)((nint)_Rootnode + 16), true, 0u);
             delete((void*)_Rootnode);
             _Rootnode = node;
         }
     }
 
-    internal static unsafe void ddk(std.cd* self, std.cl* _Rootnode)
+    internal static unsafe void EraseTree(std.cd* self, std.cl* _Rootnode)
     {
         std.cl* node = _Rootnode;
-        // Same walk as ddh, but the value at offset 16 is a Text and is destroyed with fny.
+        // Same walk as EraseTree(std.ca*), but the value at offset 16 is a Text and is destroyed with Destroy(Text*).
         while (*(sbyte*)((nint)node + 13) == 0)
         {
-            ddk(self, (std.cl*)*(int*)((nint)node + 8));
+            EraseTree(self, (std.cl*)*(int*)((nint)node + 8));
             node = (std.cl*)*(int*)node;
-            fny((Text*)((nint)_Rootnode + 16));
+            Destroy((Text*)((nint)_Rootnode + 16));
             delete((void*)_Rootnode);
             _Rootnode = node;
         }
     }
 
-    internal static unsafe std.cm* ddn(std.cm* self, std.ck* allocator)
+    internal static unsafe std.cm* InitializeContainer(std.cm* self, std.ck* allocator)
     {
         *(int*)self = 0;
         *(int*)((nint)self + 4) = 0;
-        *(int*)self = (int)ddo(self);
+        *(int*)self = (int)AllocateHead(self);
         return self;
     }
 
-    internal static unsafe std.cl* dea(uint _Count, std.cl* hint)
+    internal static unsafe std.cl* AllocateNodes(uint _Count, std.cl* hint)
     {
         void* memory = null;
         if (_Count != 0u)
         {
             // 153391689 is the largest count whose byte size still fits in 32 bits: 153391689 * 28
-            // = 4294967292. A larger count or a failed allocation goes to foc. A zero count
+            // = 4294967292. A larger count or a failed allocation goes to ThrowBadAlloc. A zero count
             // returns null without allocating.
             if (153391689u < _Count || (memory = @new(_Count * 28u)) == null)
             {
-                foc();
+                ThrowBadAlloc();
                 return (std.cl*)null;
             }
         }
         return (std.cl*)memory;
     }
 
-    internal static unsafe void der(std.bn* self)
+    internal static unsafe void Destroy(std.bn* self)
     {
-        dev(self, true, 0u);
+        Tidy(self, true, 0u);
     }
 
     internal static unsafe void delete(void* pointer, void* place)
@@ -358,14 +358,14 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Size and capacity are zeroed and dev resets the object before det runs, so det starts from
+    /// Size and capacity are zeroed and Tidy resets the object before Assign runs, so Assign starts from
     /// an empty string.
     /// </summary>
-    internal static unsafe std.bn* dey(std.bn* self, sbyte* _Ptr)
+    internal static unsafe std.bn* Initialize(std.bn* self, sbyte* _Ptr)
     {
         *(int*)((nint)self + 16) = 0;
         *(int*)((nint)self + 20) = 0;
-        dev(self, false, 0u);
+        Tidy(self, false, 0u);
         uint length = 0u;
         // An empty string skips the scan and gives length 0. Otherwise the length counts the bytes
         // before the terminator.
@@ -379,27 +379,27 @@ internal partial class Module1
             while (*end != 0);
             length = (uint)(end - _Ptr);
         }
-        det(self, _Ptr, length);
+        Assign(self, _Ptr, length);
         return self;
     }
 
-    internal static unsafe void dfa()
+    internal static unsafe void RegisterServerExitHandler()
     {
-        // Registers dfb to run when the process exits.
-        _atexit_m((delegate*<void>)(&dfb));
+        // Registers ReleaseServerQueue to run when the process exits.
+        _atexit_m((delegate*<void>)(&ReleaseServerQueue));
     }
 
-    internal static unsafe int dfj(Connection* self)
+    internal static unsafe int GetId(Connection* self)
     {
         return *(int*)((nint)self + 24);
     }
 
-    internal static unsafe void dfk(Connection* self, int id)
+    internal static unsafe void SetId(Connection* self, int id)
     {
         *(int*)((nint)self + 24) = id;
     }
 
-    internal static unsafe Property_Set* dfl(Connection* self)
+    internal static unsafe Property_Set* GetProperties(Connection* self)
     {
         return (Property_Set*)((nint)self + 16);
     }
@@ -410,16 +410,16 @@ internal partial class Module1
         return true;
     }
 
-    internal static unsafe void dfq(std.fa* self)
+    internal static unsafe void Destroy(std.fa* self)
     {
-        dgc(self);
+        Tidy(self);
     }
 
     /// <summary>
-    /// Appends a 40-byte Provider_Details copied by dfo. It guards against an alias into the
-    /// storage the same way dif does.
+    /// Appends a 40-byte Provider_Details copied by Initialize. It guards against an alias into the
+    /// storage the same way PushBack(std.gj*, Text*) does.
     /// </summary>
-    internal static unsafe void dfs(std.fa* self, Provider_Details* _Val)
+    internal static unsafe void PushBack(std.fa* self, Provider_Details* _Val)
     {
         uint last = (uint)*(int*)((nint)self + 4);
         bool inside = (nuint)_Val < last && (uint)*(int*)self <= (nuint)_Val;
@@ -427,14 +427,14 @@ internal partial class Module1
         {
             nint index = ((nint)_Val - *(int*)self) / 40;
             if ((int)last == *(int*)((nint)self + 8))
-                dgb(self, 1u);
+                Reserve(self, 1u);
             Provider_Details* source = (Provider_Details*)(index * 40 + *(int*)self);
             Provider_Details* slot = (Provider_Details*)*(int*)((nint)self + 4);
             bool constructed = false;
             try
             {
                 if (slot != null)
-                    dfo(slot, source);
+                    Initialize(slot, source);
                 constructed = true;
             }
             finally
@@ -446,13 +446,13 @@ internal partial class Module1
         else
         {
             if ((int)last == *(int*)((nint)self + 8))
-                dgb(self, 1u);
+                Reserve(self, 1u);
             Provider_Details* slot = (Provider_Details*)*(int*)((nint)self + 4);
             bool constructed = false;
             try
             {
                 if (slot != null)
-                    dfo(slot, _Val);
+                    Initialize(slot, _Val);
                 constructed = true;
             }
             finally
@@ -467,48 +467,48 @@ internal partial class Module1
     /// <summary>
     /// Destroys every entry but keeps the storage. Only the end pointer is moved back.
     /// </summary>
-    internal static unsafe void dft(std.fa* self)
+    internal static unsafe void Clear(std.fa* self)
     {
-        fmd((std._Container_base0*)self);
+        OrphanAll((std._Container_base0*)self);
         Provider_Details* end = (Provider_Details*)*(int*)((nint)self + 4);
         Provider_Details* item = (Provider_Details*)*(int*)self;
         while (item != end)
         {
-            dgx(item, 0u);
+            Destroy(item, 0u);
             item = (Provider_Details*)((nint)item + 40);
         }
         *(int*)((nint)self + 4) = *(int*)self;
     }
 
-    internal static unsafe void dfw(std.ff* self)
+    internal static unsafe void FreeHead(std.ff* self)
     {
         delete((void*)*(int*)self);
     }
 
-    internal static unsafe void dga(std.fa* self, Provider_Details* _First, Provider_Details* _Last)
+    internal static unsafe void DestroyRange(std.fa* self, Provider_Details* _First, Provider_Details* _Last)
     {
         Provider_Details* item = _First;
         while (item != _Last)
         {
-            dgx(item, 0u);
+            Destroy(item, 0u);
             item = (Provider_Details*)((nint)item + 40);
         }
     }
 
     /// <summary>
-    /// Each 40-byte entry is destroyed with dgx before the block is freed. The pointers are then
-    /// zeroed, as in dcs.
+    /// Each 40-byte entry is destroyed with Destroy(Provider_Details*, 0) before the block is freed. The pointers are then
+    /// zeroed, as in Tidy(std.bt*).
     /// </summary>
-    internal static unsafe void dgc(std.fa* self)
+    internal static unsafe void Tidy(std.fa* self)
     {
         if (*(int*)self == 0)
             return;
-        fmd((std._Container_base0*)self);
+        OrphanAll((std._Container_base0*)self);
         Provider_Details* end = (Provider_Details*)*(int*)((nint)self + 4);
         Provider_Details* item = (Provider_Details*)*(int*)self;
         while (item != end)
         {
-            dgx(item, 0u);
+            Destroy(item, 0u);
             item = (Provider_Details*)((nint)item + 40);
         }
         delete((void*)*(int*)self);
@@ -517,45 +517,45 @@ internal partial class Module1
         *(int*)((nint)self + 8) = 0;
     }
 
-    internal static unsafe std.fj* dgd(std.fc* self, std.fj* result)
+    internal static unsafe std.fj* GetBegin(std.fc* self, std.fj* result)
     {
         *(int*)result = *(int*)self;
         return result;
     }
 
-    internal static unsafe void dgg(std.fh* self, std.fk* _Pnode)
+    internal static unsafe void FreeNode(std.fh* self, std.fk* _Pnode)
     {
         delete((void*)_Pnode);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool dgj(std.ez* self, std.ez* _Right)
+    internal static unsafe bool IteratorsEqual(std.ez* self, std.ez* _Right)
     {
         return *(int*)self == *(int*)_Right;
     }
 
-    internal static unsafe std.fn* dgm(std.fn* self, std.fk* _Pnode, std.fl* _Plist)
+    internal static unsafe std.fn* InitializeIterator(std.fn* self, std.fk* _Pnode, std.fl* _Plist)
     {
         *(int*)self = (int)_Pnode;
         return self;
     }
 
-    internal static unsafe Provider_Details* dgp(Provider_Details* _First, Provider_Details* _Last, Provider_Details* _Dest, std.fi* _Al)
+    internal static unsafe Provider_Details* CopyProviderDetails(Provider_Details* _First, Provider_Details* _Last, Provider_Details* _Dest, std.fi* _Al)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-        return dgs(_First, _Last, _Dest, _Al, tag);
+        return CopyProviderDetails(_First, _Last, _Dest, _Al, tag);
     }
 
-    internal static unsafe Provider_Details* dgr(Provider_Details* self, Provider_Details* source)
+    internal static unsafe Provider_Details* Assign(Provider_Details* self, Provider_Details* source)
     {
-        fni((Text*)self, (Text*)source);
-        fni((Text*)((nint)self + 12), (Text*)((nint)source + 12));
-        fni((Text*)((nint)self + 24), (Text*)((nint)source + 24));
+        Assign((Text*)self, (Text*)source);
+        Assign((Text*)((nint)self + 12), (Text*)((nint)source + 12));
+        Assign((Text*)((nint)self + 24), (Text*)((nint)source + 24));
         *(byte*)((nint)self + 36) = *(byte*)((nint)source + 36);
         return self;
     }
 
-    internal static unsafe std.fk* dgw(uint _Count, std.fk* hint)
+    internal static unsafe std.fk* AllocateNodes(uint _Count, std.fk* hint)
     {
         void* memory = null;
         if (_Count != 0u)
@@ -564,16 +564,16 @@ internal partial class Module1
             // Anything above it would wrap to a small allocation.
             if (107374182u < _Count || (memory = @new(_Count * 40u)) == null)
             {
-                foc();
+                ThrowBadAlloc();
                 return (std.fk*)null;
             }
         }
         return (std.fk*)memory;
     }
 
-    internal static unsafe void dhj(fu* self)
+    internal static unsafe void Destroy(fu* self)
     {
-        fny((Text*)self);
+        Destroy((Text*)self);
     }
 
     internal static unsafe void dhq(FDO_Connection* self)
@@ -587,18 +587,18 @@ internal partial class Module1
         return false;
     }
 
-    internal static unsafe FdoIConnection* dhv(FDO_Connection* self)
+    internal static unsafe FdoIConnection* GetFdoConnection(FDO_Connection* self)
     {
         return (FdoIConnection*)*(int*)((nint)self + 28);
     }
 
     /// <summary>
     /// Appends a copy of *_Val to a vector of 12-byte Text entries. If _Val points into the
-    /// vector's own storage, its position is kept as an index before growing, because dil may move
+    /// vector's own storage, its position is kept as an index before growing, because Reserve may move
     /// the storage and leave _Val pointing at freed memory. The source is then worked out again
     /// from the new base.
     /// </summary>
-    internal static unsafe void dif(std.gj* self, Text* _Val)
+    internal static unsafe void PushBack(std.gj* self, Text* _Val)
     {
         uint last = (uint)*(int*)((nint)self + 4);
         // _Val counts as inside only when first <= _Val < last. A pointer equal to the end is
@@ -611,14 +611,14 @@ internal partial class Module1
             nint index = ((nint)_Val - *(int*)self) / 12;
             // Growth is requested only when the end has reached the capacity pointer at offset 8.
             if ((int)last == *(int*)((nint)self + 8))
-                dil(self, 1u);
+                Reserve(self, 1u);
             Text* source = (Text*)(index * 12 + *(int*)self);
             Text* slot = (Text*)*(int*)((nint)self + 4);
             bool constructed = false;
             try
             {
                 if (slot != null)
-                    fnn(slot, source);
+                    Initialize(slot, source);
                 constructed = true;
             }
             finally
@@ -630,13 +630,13 @@ internal partial class Module1
         else
         {
             if ((int)last == *(int*)((nint)self + 8))
-                dil(self, 1u);
+                Reserve(self, 1u);
             Text* slot = (Text*)*(int*)((nint)self + 4);
             bool constructed = false;
             try
             {
                 if (slot != null)
-                    fnn(slot, _Val);
+                    Initialize(slot, _Val);
                 constructed = true;
             }
             finally
@@ -648,16 +648,16 @@ internal partial class Module1
         *(int*)((nint)self + 4) += 12;
     }
 
-    internal static unsafe void dig(std.gj* self)
+    internal static unsafe void Destroy(std.gj* self)
     {
-        dim(self);
+        Tidy(self);
     }
 
     /// <summary>
-    /// Appends a 56-byte Conn_Property copied by dis. It guards against an alias into the storage
-    /// the same way dif does.
+    /// Appends a 56-byte Conn_Property copied by Initialize. It guards against an alias into the storage
+    /// the same way PushBack(std.gj*, Text*) does.
     /// </summary>
-    internal static unsafe void dih(std.gk* self, Responses.Conn_Property* _Val)
+    internal static unsafe void PushBack(std.gk* self, Responses.Conn_Property* _Val)
     {
         uint last = (uint)*(int*)((nint)self + 4);
         bool inside = (nuint)_Val < last && (uint)*(int*)self <= (nuint)_Val;
@@ -665,14 +665,14 @@ internal partial class Module1
         {
             nint index = ((nint)_Val - *(int*)self) / 56;
             if ((int)last == *(int*)((nint)self + 8))
-                din(self, 1u);
+                Reserve(self, 1u);
             Responses.Conn_Property* source = (Responses.Conn_Property*)(index * 56 + *(int*)self);
             Responses.Conn_Property* slot = (Responses.Conn_Property*)*(int*)((nint)self + 4);
             bool constructed = false;
             try
             {
                 if (slot != null)
-                    dis(slot, source);
+                    Initialize(slot, source);
                 constructed = true;
             }
             finally
@@ -684,13 +684,13 @@ internal partial class Module1
         else
         {
             if ((int)last == *(int*)((nint)self + 8))
-                din(self, 1u);
+                Reserve(self, 1u);
             Responses.Conn_Property* slot = (Responses.Conn_Property*)*(int*)((nint)self + 4);
             bool constructed = false;
             try
             {
                 if (slot != null)
-                    dis(slot, _Val);
+                    Initialize(slot, _Val);
                 constructed = true;
             }
             finally
@@ -705,44 +705,44 @@ internal partial class Module1
     /// <summary>
     /// The Text entries are destroyed first, then the block is freed and the pointers zeroed.
     /// </summary>
-    internal static unsafe void dim(std.gj* self)
+    internal static unsafe void Tidy(std.gj* self)
     {
         if (*(int*)self == 0)
             return;
-        fmd((std._Container_base0*)self);
-        dio(self, (Text*)*(int*)self, (Text*)*(int*)((nint)self + 4));
+        OrphanAll((std._Container_base0*)self);
+        DestroyRange(self, (Text*)*(int*)self, (Text*)*(int*)((nint)self + 4));
         delete((void*)*(int*)self);
         *(int*)self = 0;
         *(int*)((nint)self + 4) = 0;
         *(int*)((nint)self + 8) = 0;
     }
 
-    internal static unsafe void dio(std.gj* self, Text* _First, Text* _Last)
+    internal static unsafe void DestroyRange(std.gj* self, Text* _First, Text* _Last)
     {
         Text* item = _First;
         while (item != _Last)
         {
-            fny(item);
+            Destroy(item);
             item = (Text*)((nint)item + 12);
         }
     }
 
-    internal static unsafe void dir(std.gk* self, Responses.Conn_Property* _First, Responses.Conn_Property* _Last)
+    internal static unsafe void DestroyRange(std.gk* self, Responses.Conn_Property* _First, Responses.Conn_Property* _Last)
     {
         Responses.Conn_Property* item = _First;
         while (item != _Last)
         {
-            did(item);
+            Destroy(item);
             item = (Responses.Conn_Property*)((nint)item + 56);
         }
     }
 
-    internal static unsafe void diz(CSingleLock* self)
+    internal static unsafe void Destroy(CSingleLock* self)
     {
-        fpv(self);
+        Unlock(self);
     }
 
-    internal static unsafe int dja(CCriticalSection* self)
+    internal static unsafe int Initialize(CCriticalSection* self)
     {
         // Spin count 0: waiting threads block at once instead of spinning first.
         if (InitializeCriticalSectionAndSpinCount((_RTL_CRITICAL_SECTION*)((nint)self + 8), 0u) == 0)
@@ -756,36 +756,36 @@ internal partial class Module1
         return 0;
     }
 
-    internal static unsafe void djz(CryptoPP_oblazo.SimpleKeyingInterface* self)
+    internal static unsafe void Destroy(CryptoPP_oblazo.SimpleKeyingInterface* self)
     {
     }
 
-    internal static unsafe FDOServer* dkl()
+    internal static unsafe FDOServer* GetServer()
     {
-        return avk;
+        return server;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool dkw(FDOServer* self, int task_id)
+    internal static unsafe bool HasTask(FDOServer* self, int task_id)
     {
         // The task lookup is forwarded to the request queue at offset 96.
-        return drb((Request_Queue*)((nint)self + 96), task_id);
+        return HasTask((Request_Queue*)((nint)self + 96), task_id);
     }
 
     /// <summary>
-    /// The project's model is set before the response is built. If dia throws, the 36-byte block is
+    /// The project's model is set before the response is built. If Initialize throws, the 36-byte block is
     /// freed. A failed allocation gives a null response.
     /// </summary>
-    internal static unsafe Responses.Response* dkz(FDOServer* self, Text* model)
+    internal static unsafe Responses.Response* SetModel(FDOServer* self, Text* model)
     {
-        fox(current_project, model);
+        SetModel(current_project, model);
         fpk(current_project, 0);
         Responses.Response* memory = (Responses.Response*)@new(36u);
         Responses.Response* response;
         bool constructed = false;
         try
         {
-            response = memory != null ? dia(memory) : (Responses.Response*)null;
+            response = memory != null ? Initialize(memory) : (Responses.Response*)null;
             constructed = true;
         }
         finally
@@ -797,87 +797,87 @@ internal partial class Module1
     }
 
     [SpecialName]
-    internal static unsafe std.bn* dey(std.bn* self, std.bn* _Right)
+    internal static unsafe std.bn* Initialize(std.bn* self, std.bn* _Right)
     {
         *(int*)((nint)self + 16) = 0;
         *(int*)((nint)self + 20) = 0;
-        dev(self, false, 0u);
+        Tidy(self, false, 0u);
         // Offset 0 with count uint.MaxValue takes all of _Right.
-        det(self, _Right, 0u, uint.MaxValue);
+        Assign(self, _Right, 0u, uint.MaxValue);
         return self;
     }
 
-    internal static unsafe std.hi* dlc(std.hh* self, std.hi* result)
+    internal static unsafe std.hi* GetBegin(std.hh* self, std.hi* result)
     {
         *(int*)result = *(int*)self;
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool dlg(std.hd* self, std.hd* _Right)
+    internal static unsafe bool IteratorsEqual(std.hd* self, std.hd* _Right)
     {
         return *(int*)self == *(int*)_Right;
     }
 
-    internal static unsafe void dlh(std.hw* self)
+    internal static unsafe void FreeHead(std.hw* self)
     {
         delete((void*)*(int*)self);
     }
 
-    internal static unsafe void dlt(CryptoPP_oblazo.SHA1* self)
+    internal static unsafe void Destroy(CryptoPP_oblazo.SHA1* self)
     {
-        dlm((CryptoPP_oblazo.hk*)self);
+        Destroy((CryptoPP_oblazo.hk*)self);
     }
 
-    internal static unsafe void dlv(CryptoPP_oblazo.hp* self)
+    internal static unsafe void Destroy(CryptoPP_oblazo.hp* self)
     {
-        dkd((CryptoPP_oblazo.AlgorithmParametersBase*)self);
+        Destroy((CryptoPP_oblazo.AlgorithmParametersBase*)self);
     }
 
-    internal static unsafe void dlw(CryptoPP_oblazo.hq* self)
+    internal static unsafe void Destroy(CryptoPP_oblazo.hq* self)
     {
-        dkd((CryptoPP_oblazo.AlgorithmParametersBase*)self);
+        Destroy((CryptoPP_oblazo.AlgorithmParametersBase*)self);
     }
 
-    internal static unsafe void dly(CryptoPP_oblazo.ht* self)
+    internal static unsafe void Destroy(CryptoPP_oblazo.ht* self)
     {
-        dlz((CryptoPP_oblazo.DES_EDE2.Base*)self);
+        Destroy((CryptoPP_oblazo.DES_EDE2.Base*)self);
     }
 
-    internal static unsafe void dma(CryptoPP_oblazo.hu* self)
+    internal static unsafe void Destroy(CryptoPP_oblazo.hu* self)
     {
-        dlz((CryptoPP_oblazo.DES_EDE2.Base*)self);
+        Destroy((CryptoPP_oblazo.DES_EDE2.Base*)self);
     }
 
-    internal static unsafe void dmc(CryptoPP_oblazo.RawDES* self)
+    internal static unsafe void Destroy(CryptoPP_oblazo.RawDES* self)
     {
-        dmj((CryptoPP_oblazo.ih*)self, *(int*)((nint)self + 140), (uint)*(int*)((nint)self + 136));
+        Deallocate((CryptoPP_oblazo.ih*)self, *(int*)((nint)self + 140), (uint)*(int*)((nint)self + 136));
     }
 
-    internal static unsafe void dmd(CryptoPP_oblazo.hj* self)
+    internal static unsafe void Destroy(CryptoPP_oblazo.hj* self)
     {
     }
 
-    internal static unsafe std.ie* dmk(std.ie* self, std.ia* _Pnode, std.ic* _Plist)
+    internal static unsafe std.ie* InitializeIterator(std.ie* self, std.ia* _Pnode, std.ic* _Plist)
     {
         *(int*)self = (int)_Pnode;
         return self;
     }
 
-    internal static unsafe void dmn(std.hh* self, std.ia* _Rootnode)
+    internal static unsafe void EraseTree(std.hh* self, std.ia* _Rootnode)
     {
         std.ia* node = _Rootnode;
-        // Same walk as ddh. The nodes hold nothing that needs destroying, so each is simply freed.
+        // Same walk as EraseTree(std.ca*). The nodes hold nothing that needs destroying, so each is simply freed.
         while (*(sbyte*)((nint)node + 13) == 0)
         {
-            dmn(self, (std.ia*)*(int*)((nint)node + 8));
+            EraseTree(self, (std.ia*)*(int*)((nint)node + 8));
             node = (std.ia*)*(int*)node;
             delete((void*)_Rootnode);
             _Rootnode = node;
         }
     }
 
-    internal static unsafe std.ia* dmv(uint _Count, std.ia* hint)
+    internal static unsafe std.ia* AllocateNodes(uint _Count, std.ia* hint)
     {
         void* memory = null;
         if (_Count != 0u)
@@ -886,7 +886,7 @@ internal partial class Module1
             // overflowing.
             if (178956970u < _Count || (memory = @new(_Count * 24u)) == null)
             {
-                foc();
+                ThrowBadAlloc();
                 return (std.ia*)null;
             }
         }
@@ -896,53 +896,53 @@ internal partial class Module1
     /// <summary>
     /// Returns 1 only when both fields at offsets 8 and 12 are nonzero.
     /// </summary>
-    internal static unsafe int dmx(ij* self)
+    internal static unsafe int IsValid(ij* self)
     {
         return *(int*)((nint)self + 8) != 0 && *(int*)((nint)self + 12) != 0 ? 1 : 0;
     }
 
-    internal static unsafe Element_Base* dmy(ij* self)
+    internal static unsafe Element_Base* GetElement(ij* self)
     {
         return (Element_Base*)*(int*)((nint)self + 8);
     }
 
-    internal static unsafe void dna(ij* self)
+    internal static unsafe void Destroy(ij* self)
     {
-        fos((Callback_Base*)self);
+        Destroy((Callback_Base*)self);
     }
 
-    internal static unsafe void dne(std.hh* self, std.ia* _Newnode)
+    internal static unsafe void FreeNode(std.hh* self, std.ia* _Newnode)
     {
         delete((void*)_Newnode);
     }
 
-    internal static unsafe void dnj(CryptoPP_oblazo.ik* self)
+    internal static unsafe void Destroy(CryptoPP_oblazo.ik* self)
     {
-        dkd((CryptoPP_oblazo.AlgorithmParametersBase*)self);
+        Destroy((CryptoPP_oblazo.AlgorithmParametersBase*)self);
     }
 
-    internal static unsafe void dnk(CryptoPP_oblazo.il* self)
+    internal static unsafe void Destroy(CryptoPP_oblazo.il* self)
     {
-        dkd((CryptoPP_oblazo.AlgorithmParametersBase*)self);
+        Destroy((CryptoPP_oblazo.AlgorithmParametersBase*)self);
     }
 
-    internal static unsafe void dnl(CryptoPP_oblazo.im* self)
+    internal static unsafe void Destroy(CryptoPP_oblazo.im* self)
     {
-        dkd((CryptoPP_oblazo.AlgorithmParametersBase*)self);
+        Destroy((CryptoPP_oblazo.AlgorithmParametersBase*)self);
     }
 
     /// <summary>
     /// One code raises a memory exception and every other code raises an OLE exception. Both MFC
     /// calls throw, so this never returns normally.
     /// </summary>
-    internal static void dnr(int hr)
+    internal static void AtlThrow(int hr)
     {
         if (hr == -2147024882)
             AfxThrowMemoryException();
         AfxThrowOleException(hr);
     }
 
-    internal static unsafe void dns(std.bn* self, std.bn* _Right)
+    internal static unsafe void Move(std.bn* self, std.bn* _Right)
     {
         // Below 16 in the field at offset 20, the characters sit inside the object itself. So
         // length + 1 bytes are copied, which includes the terminator.
@@ -974,44 +974,44 @@ internal partial class Module1
         *(int*)((nint)self + 16) = *(int*)((nint)_Right + 16);
         *(int*)((nint)self + 20) = *(int*)((nint)_Right + 20);
         // _Right is reset to empty only after its size fields have been copied into self.
-        dev(_Right, false, 0u);
+        Tidy(_Right, false, 0u);
     }
 
-    internal static unsafe std.lh* doa(std.lf* self, std.lh* result)
+    internal static unsafe std.lh* GetBegin(std.lf* self, std.lh* result)
     {
         *(int*)result = *(int*)self;
         return result;
     }
 
-    internal static unsafe std.lh* dob(std.lf* self, std.lh* result)
+    internal static unsafe std.lh* GetEnd(std.lf* self, std.lh* result)
     {
         *(int*)result = *(int*)((nint)self + 4);
         return result;
     }
 
-    internal static unsafe std.li* doo(std.li* self, Requests.String_Attribute* _Parg, std._Container_base0* _Pvector)
+    internal static unsafe std.li* InitializeIterator(std.li* self, Requests.String_Attribute* _Parg, std._Container_base0* _Pvector)
     {
         *(int*)self = (int)_Parg;
         return self;
     }
 
-    internal static unsafe void doq(Point_3d* self)
+    internal static unsafe void Destroy(Point_3d* self)
     {
     }
 
     /// <summary>
-    /// Both fields are cleared after fnx, so the object no longer refers to the released value.
+    /// Both fields are cleared after Release, so the object no longer refers to the released value.
     /// </summary>
-    internal static unsafe void dou(lu* self)
+    internal static unsafe void Destroy(lu* self)
     {
-        fnx(*(int*)((nint)self + 8));
+        Release(*(int*)((nint)self + 8));
         *(int*)self = 0;
         *(int*)((nint)self + 8) = 0;
     }
 
-    internal static unsafe void dov(lv* self)
+    internal static unsafe void Destroy(lv* self)
     {
-        fnx(*(int*)((nint)self + 8));
+        Release(*(int*)((nint)self + 8));
         *(int*)self = 0;
         *(int*)((nint)self + 8) = 0;
     }
@@ -1037,26 +1037,26 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Same set-up as ddb, with the head node allocated by dpv.
+    /// Same set-up as InitializeContainer(std.cf*), with the head node allocated by AllocateHead.
     /// </summary>
-    internal static unsafe Property_Set* dpl(Property_Set* self)
+    internal static unsafe Property_Set* Initialize(Property_Set* self)
     {
         *(int*)self = 0;
         *(int*)((nint)self + 4) = 0;
-        *(int*)self = (int)dpv((std.fh*)self);
+        *(int*)self = (int)AllocateHead((std.fh*)self);
         return self;
     }
 
-    internal static unsafe void dpm(Property_Set* self, Text* key, Text* val)
+    internal static unsafe void SetProperty(Property_Set* self, Text* key, Text* val)
     {
-        fni(dpq((std.fb*)self, key), val);
+        Assign(FindOrInsert((std.fb*)self, key), val);
     }
 
     /// <summary>
-    /// Same steps as dif: the index is taken before dil, so appending one of the vector's own
+    /// Same steps as PushBack(std.gj*, Text*): the index is taken before Reserve, so appending one of the vector's own
     /// entries still copies the right value.
     /// </summary>
-    internal static unsafe void fyj(std.gj* self, Text* _Val)
+    internal static unsafe void Append(std.gj* self, Text* _Val)
     {
         uint last = (uint)*(int*)((nint)self + 4);
         bool inside = (nuint)_Val < last && (uint)*(int*)self <= (nuint)_Val;
@@ -1064,14 +1064,14 @@ internal partial class Module1
         {
             nint index = ((nint)_Val - *(int*)self) / 12;
             if ((int)last == *(int*)((nint)self + 8))
-                dil(self, 1u);
+                Reserve(self, 1u);
             Text* source = (Text*)(index * 12 + *(int*)self);
             Text* slot = (Text*)*(int*)((nint)self + 4);
             bool constructed = false;
             try
             {
                 if (slot != null)
-                    fnn(slot, source);
+                    Initialize(slot, source);
                 constructed = true;
             }
             finally
@@ -1083,13 +1083,13 @@ internal partial class Module1
         else
         {
             if ((int)last == *(int*)((nint)self + 8))
-                dil(self, 1u);
+                Reserve(self, 1u);
             Text* slot = (Text*)*(int*)((nint)self + 4);
             bool constructed = false;
             try
             {
                 if (slot != null)
-                    fnn(slot, _Val);
+                    Initialize(slot, _Val);
                 constructed = true;
             }
             finally
@@ -1101,58 +1101,58 @@ internal partial class Module1
         *(int*)((nint)self + 4) += 12;
     }
 
-    internal static unsafe std.ff* dpu(std.ff* self, std.cj* comparer, std.lz* _Al)
+    internal static unsafe std.ff* InitializeContainer(std.ff* self, std.cj* comparer, std.lz* _Al)
     {
         *(int*)self = 0;
         *(int*)((nint)self + 4) = 0;
-        *(int*)self = (int)dpv((std.fh*)self);
+        *(int*)self = (int)AllocateHead((std.fh*)self);
         return self;
     }
 
-    internal static unsafe void dqm(Queued_Request* self)
+    internal static unsafe void Destroy(Queued_Request* self)
     {
-        fny((Text*)self);
+        Destroy((Text*)self);
     }
 
-    internal static unsafe void dqp(Request_Queue* self, FDOServer* server)
+    internal static unsafe void SetServer(Request_Queue* self, FDOServer* server)
     {
         *(int*)((nint)self + 48) = (int)server;
     }
 
     /// <summary>
-    /// The Text is copied with fni. The other three fields are copied directly.
+    /// The Text is copied with Assign. The other three fields are copied directly.
     /// </summary>
-    internal static unsafe Queued_Request* dqv(Queued_Request* self, Queued_Request* source)
+    internal static unsafe Queued_Request* Assign(Queued_Request* self, Queued_Request* source)
     {
-        fni((Text*)self, (Text*)source);
+        Assign((Text*)self, (Text*)source);
         *(int*)((nint)self + 12) = *(int*)((nint)source + 12);
         *(int*)((nint)self + 16) = *(int*)((nint)source + 16);
         *(byte*)((nint)self + 20) = *(byte*)((nint)source + 20);
         return self;
     }
 
-    internal static unsafe void drc(std.mc* self)
+    internal static unsafe void Destroy(std.mc* self)
     {
-        drk(self);
+        Tidy(self);
     }
 
-    internal static unsafe void drg(std.mc* self)
+    internal static unsafe void Clear(std.mc* self)
     {
-        fmd((std._Container_base0*)self);
-        dri(self, (Queued_Request*)*(int*)self, (Queued_Request*)*(int*)((nint)self + 4));
+        OrphanAll((std._Container_base0*)self);
+        DestroyRange(self, (Queued_Request*)*(int*)self, (Queued_Request*)*(int*)((nint)self + 4));
         *(int*)((nint)self + 4) = *(int*)self;
     }
 
     /// <summary>
-    /// Only the Text at the start of each 24-byte entry needs destroying. dqv copies the two ints
+    /// Only the Text at the start of each 24-byte entry needs destroying. Assign copies the two ints
     /// and the byte by plain assignment.
     /// </summary>
-    internal static unsafe void dri(std.mc* self, Queued_Request* _First, Queued_Request* _Last)
+    internal static unsafe void DestroyRange(std.mc* self, Queued_Request* _First, Queued_Request* _Last)
     {
         Queued_Request* queuedRequestPtr = _First;
         while (queuedRequestPtr != _Last)
         {
-            fny((Text*)queuedRequestPtr);
+            Destroy((Text*)queuedRequestPtr);
             queuedRequestPtr = (Queued_Request*)((nint)queuedRequestPtr + 24);
         }
     }
@@ -1160,19 +1160,19 @@ internal partial class Module1
     /// <summary>
     /// The 24-byte entries are destroyed first, then the block is freed and the pointers zeroed.
     /// </summary>
-    internal static unsafe void drk(std.mc* self)
+    internal static unsafe void Tidy(std.mc* self)
     {
         if (*(int*)self == 0)
             return;
-        fmd((std._Container_base0*)self);
-        dri(self, (Queued_Request*)*(int*)self, (Queued_Request*)*(int*)((nint)self + 4));
+        OrphanAll((std._Container_base0*)self);
+        DestroyRange(self, (Queued_Request*)*(int*)self, (Queued_Request*)*(int*)((nint)self + 4));
         delete((void*)*(int*)self);
         *(int*)self = 0;
         *(int*)((nint)self + 4) = 0;
         *(int*)((nint)self + 8) = 0;
     }
 
-    internal static unsafe std.mb* drm(std.mb* self, Queued_Request* _Parg, std._Container_base0* _Pvector)
+    internal static unsafe std.mb* InitializeIterator(std.mb* self, Queued_Request* _Parg, std._Container_base0* _Pvector)
     {
         *(int*)self = (int)_Parg;
         return self;

@@ -77,15 +77,15 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void* fmc(uint size) => @new(size);
+    internal static unsafe void* NewArray(uint size) => @new(size);
 
-    internal static unsafe void fmb(void* pointer) => delete(pointer);
+    internal static unsafe void DeleteArray(void* pointer) => delete(pointer);
 
     /// <summary>The C library's memmove, which copies overlapping ranges in either direction.</summary>
     internal static unsafe void* memmove(void* destination, void* source, uint count) => libc_memmove(destination, source, count);
 
     /// <summary>std::_Xbad_alloc</summary>
-    internal static void foc() => throw new OutOfMemoryException("bad allocation");
+    internal static void ThrowBadAlloc() => throw new OutOfMemoryException("bad allocation");
 
     /// <summary>Runs the function when the process exits.</summary>
     internal static unsafe void _atexit_m(delegate*<void> function)
@@ -95,7 +95,7 @@ internal partial class Module1
     }
 
     /// <summary>Debug iterators are off: there is nothing to orphan.</summary>
-    internal static unsafe void fmd(std._Container_base0* container)
+    internal static unsafe void OrphanAll(std._Container_base0* container)
     {
     }
 
@@ -116,7 +116,7 @@ internal partial class Module1
     internal static void AfxThrowOleException(int hr) => throw new COMException("OLE exception", hr);
 
     /// <summary>CSingleLock::Unlock: clears the acquired flag.</summary>
-    internal static unsafe void fpv(CSingleLock* self)
+    internal static unsafe void Unlock(CSingleLock* self)
     {
         *(int*)((nint)self + 8) = 0;
     }
@@ -127,7 +127,7 @@ internal partial class Module1
         *(uint*)((nint)self + 20) < 16u ? (sbyte*)self : (sbyte*)*(int*)self;
 
     /// <summary>_Tidy: frees a heap buffer when built, keeping newSize characters inline.</summary>
-    internal static unsafe void dev(std.bn* self, bool built, uint newSize)
+    internal static unsafe void Tidy(std.bn* self, bool built, uint newSize)
     {
         if (built && *(uint*)((nint)self + 20) >= 16u)
         {
@@ -142,14 +142,14 @@ internal partial class Module1
     }
 
     /// <summary>assign(ptr, count)</summary>
-    internal static unsafe std.bn* det(std.bn* self, sbyte* ptr, uint count)
+    internal static unsafe std.bn* Assign(std.bn* self, sbyte* ptr, uint count)
     {
         uint capacity = *(uint*)((nint)self + 20);
         if (count > capacity)
         {
             sbyte* buffer = (sbyte*)@new(count + 1u);
             if (buffer == null)
-                foc();
+                ThrowBadAlloc();
             memmove(buffer, ptr, count);
             if (capacity >= 16u)
                 delete((void*)*(int*)self);
@@ -166,16 +166,16 @@ internal partial class Module1
     }
 
     /// <summary>assign(right, offset, count): count is cut to what is there; an offset past the size throws.</summary>
-    internal static unsafe std.bn* det(std.bn* self, std.bn* right, uint offset, uint count)
+    internal static unsafe std.bn* Assign(std.bn* self, std.bn* right, uint offset, uint count)
     {
         uint size = *(uint*)((nint)right + 16);
         if (offset > size)
             throw new ArgumentOutOfRangeException(nameof(offset), "invalid string position");
-        return det(self, Chars(right) + offset, Math.Min(count, size - offset));
+        return Assign(self, Chars(right) + offset, Math.Min(count, size - offset));
     }
 
     /// <summary>_Tidy of the wide string (8 inline characters) held in the std.ca tree's nodes.</summary>
-    internal static unsafe void dep(std.bo* self, bool built, uint newSize)
+    internal static unsafe void Tidy(std.bo* self, bool built, uint newSize)
     {
         if (built && *(uint*)((nint)self + 20) >= 8u)
         {
@@ -204,7 +204,7 @@ internal partial class Module1
         ulong places = Math.Max((ulong)size + count, capacity + capacity / 2ul);
         void* block = places * elementSize > uint.MaxValue ? null : @new((uint)(places * elementSize));
         if (block == null)
-            foc();
+            ThrowBadAlloc();
         memmove(block, (void*)words[0], size * elementSize);
         delete((void*)words[0]);
         words[0] = (int)block;
@@ -212,15 +212,15 @@ internal partial class Module1
         words[2] = (int)block + (int)(places * elementSize);
     }
 
-    internal static unsafe void dct(std.bu* self, uint count) => Grow(self, count, 4u);
-    internal static unsafe void dil(std.gj* self, uint count) => Grow(self, count, 12u);
-    internal static unsafe void din(std.gk* self, uint count) => Grow(self, count, 56u);
-    internal static unsafe void dgb(std.fa* self, uint count) => Grow(self, count, 40u);
-    internal static unsafe void edi(std.px* self, uint count) => Grow(self, count, 4u);
-    internal static unsafe void efa(std.lf* self, uint count) => Grow(self, count, 28u);
-    internal static unsafe void ehh(std.lw* self, uint count) => Grow(self, count, 4u);
-    internal static unsafe void ejg(std.rn* self, uint count) => Grow(self, count, 64u);
-    internal static unsafe void emj(std.sj* self, uint count) => Grow(self, count, 36u);
+    internal static unsafe void Reserve(std.bu* self, uint count) => Grow(self, count, 4u);
+    internal static unsafe void Reserve(std.gj* self, uint count) => Grow(self, count, 12u);
+    internal static unsafe void Reserve(std.gk* self, uint count) => Grow(self, count, 56u);
+    internal static unsafe void Reserve(std.fa* self, uint count) => Grow(self, count, 40u);
+    internal static unsafe void Reserve(std.px* self, uint count) => Grow(self, count, 4u);
+    internal static unsafe void Reserve(std.lf* self, uint count) => Grow(self, count, 28u);
+    internal static unsafe void Reserve(std.lw* self, uint count) => Grow(self, count, 4u);
+    internal static unsafe void Reserve(std.rn* self, uint count) => Grow(self, count, 64u);
+    internal static unsafe void Reserve(std.sj* self, uint count) => Grow(self, count, 36u);
 
     /// <summary>A tree's head node: left, parent and right point to itself, black and nil.</summary>
     private static unsafe void* Head(void* node)
@@ -233,17 +233,17 @@ internal partial class Module1
         return node;
     }
 
-    internal static unsafe std.cl* ddo(std.cm* self) => (std.cl*)Head(dea(1u, null));
-    internal static unsafe std.fk* dpv(std.fh* self) => (std.fk*)Head(dgw(1u, null));
-    internal static unsafe std.pj* ebq(std.pe* self) => (std.pj*)Head(AllocateNodes(1u, (std.pj*)null));
-    internal static unsafe std.pl* ebr(std.pg* self) => (std.pl*)Head(AllocateNodes(1u, (std.pl*)null));
-    internal static unsafe std.rg* ehv(std.rh* self) => (std.rg*)Head(AllocateNodes(1u, (std.rg*)null));
+    internal static unsafe std.cl* AllocateHead(std.cm* self) => (std.cl*)Head(AllocateNodes(1u, (std.cl*)null));
+    internal static unsafe std.fk* AllocateHead(std.fh* self) => (std.fk*)Head(AllocateNodes(1u, (std.fk*)null));
+    internal static unsafe std.pj* AllocateHead(std.pe* self) => (std.pj*)Head(AllocateNodes(1u, (std.pj*)null));
+    internal static unsafe std.pl* AllocateHead(std.pg* self) => (std.pl*)Head(AllocateNodes(1u, (std.pl*)null));
+    internal static unsafe std.rg* AllocateHead(std.rh* self) => (std.rg*)Head(AllocateNodes(1u, (std.rg*)null));
 
     /// <summary>
-    /// The map's operator[]: finds key (ordered by dcv) or inserts it as a 40-byte node from dgw
+    /// The map's operator[]: finds key (ordered by Less) or inserts it as a 40-byte node from AllocateNodes
     /// with the key Text at 16 and an empty value Text at 28, and returns the value Text.
     /// </summary>
-    internal static unsafe Text* dpq(std.fb* self, Text* key)
+    internal static unsafe Text* FindOrInsert(std.fb* self, Text* key)
     {
         nint head = *(int*)self;
         nint parent = head;
@@ -252,12 +252,12 @@ internal partial class Module1
         while (*(byte*)(node + 13) == 0)
         {
             parent = node;
-            if (dcv(null, key, (Text*)(node + 16)))
+            if (Less(null, key, (Text*)(node + 16)))
             {
                 left = true;
                 node = *(int*)node;
             }
-            else if (dcv(null, (Text*)(node + 16), key))
+            else if (Less(null, (Text*)(node + 16), key))
             {
                 left = false;
                 node = *(int*)(node + 8);
@@ -267,14 +267,14 @@ internal partial class Module1
                 return (Text*)(node + 28);
             }
         }
-        nint added = (nint)dgw(1u, null);
+        nint added = (nint)AllocateNodes(1u, (std.fk*)null);
         *(int*)added = (int)head;
         *(int*)(added + 4) = (int)parent;
         *(int*)(added + 8) = (int)head;
         *(byte*)(added + 12) = 0;
         *(byte*)(added + 13) = 0;
-        fnn((Text*)(added + 16), key);
-        fnn((Text*)(added + 28));
+        Initialize((Text*)(added + 16), key);
+        Initialize((Text*)(added + 28));
         if (parent == head)
         {
             *(int*)head = (int)added;
@@ -297,20 +297,20 @@ internal partial class Module1
         return (Text*)(added + 28);
     }
 
-    /// <summary>uninitialized_copy of Provider_Details: copy-constructs each with dfo, returns the end.</summary>
-    internal static unsafe Provider_Details* dgs(Provider_Details* first, Provider_Details* last, Provider_Details* destination, std.fi* allocator, std._Nonscalar_ptr_iterator_tag tag)
+    /// <summary>uninitialized_copy of Provider_Details: copy-constructs each with Initialize, returns the end.</summary>
+    internal static unsafe Provider_Details* CopyProviderDetails(Provider_Details* first, Provider_Details* last, Provider_Details* destination, std.fi* allocator, std._Nonscalar_ptr_iterator_tag tag)
     {
         for (; first != last; first = (Provider_Details*)((nint)first + 40), destination = (Provider_Details*)((nint)destination + 40))
-            dfo(destination, first);
+            Initialize(destination, first);
         return destination;
     }
 
-    /// <summary>uninitialized_copy of Queued_Request: the Text copied, the rest as dqv does.</summary>
-    internal static unsafe Queued_Request* drp(Queued_Request* first, Queued_Request* last, Queued_Request* destination, std.me* allocator, std._Nonscalar_ptr_iterator_tag tag)
+    /// <summary>uninitialized_copy of Queued_Request: the Text copied, the rest as Assign does.</summary>
+    internal static unsafe Queued_Request* CopyQueuedRequests(Queued_Request* first, Queued_Request* last, Queued_Request* destination, std.me* allocator, std._Nonscalar_ptr_iterator_tag tag)
     {
         for (; first != last; first = (Queued_Request*)((nint)first + 24), destination = (Queued_Request*)((nint)destination + 24))
         {
-            fnn((Text*)destination, (Text*)first);
+            Initialize((Text*)destination, (Text*)first);
             *(int*)((nint)destination + 12) = *(int*)((nint)first + 12);
             *(int*)((nint)destination + 16) = *(int*)((nint)first + 16);
             *(byte*)((nint)destination + 20) = *(byte*)((nint)first + 20);
@@ -319,7 +319,7 @@ internal partial class Module1
     }
 
     /// <summary>A container's release: frees the block at word 0 and zeroes words 0/4/8.</summary>
-    private static unsafe void Release(void* container)
+    private static unsafe void ReleaseStorage(void* container)
     {
         delete((void*)*(int*)container);
         *(int*)container = 0;
@@ -327,10 +327,10 @@ internal partial class Module1
         *(int*)((nint)container + 8) = 0;
     }
 
-    internal static unsafe void edk(qd* self) => Release(self);
-    internal static unsafe void eez(std.qf* self) => Release(self);
-    internal static unsafe void ejj(std.rp* self) => Release(self);
-    internal static unsafe void dsw(oo* self) => Release(self);
+    internal static unsafe void Release(qd* self) => ReleaseStorage(self);
+    internal static unsafe void Release(std.qf* self) => ReleaseStorage(self);
+    internal static unsafe void Release(std.rp* self) => ReleaseStorage(self);
+    internal static unsafe void Release(oo* self) => ReleaseStorage(self);
 
     /// <summary>FDO collection release: frees the item list (word 12) and zeroes the count (20).</summary>
     private static unsafe void ReleaseItems(void* collection)
@@ -340,32 +340,32 @@ internal partial class Module1
         *(int*)((nint)collection + 20) = 0;
     }
 
-    internal static unsafe void dta(mm* self) => ReleaseItems(self);
-    internal static unsafe void dts(mh* self) => ReleaseItems(self);
-    internal static unsafe void duk(mi* self) => ReleaseItems(self);
-    internal static unsafe void dvc(mo* self) => ReleaseItems(self);
-    internal static unsafe void dvu(ml* self) => ReleaseItems(self);
-    internal static unsafe void dwm(mn* self) => ReleaseItems(self);
-    internal static unsafe void dxe(mj* self) => ReleaseItems(self);
-    internal static unsafe void dxw(mk* self) => ReleaseItems(self);
-    internal static unsafe void dyo(lt* self) => ReleaseItems(self);
+    internal static unsafe void Release(mm* self) => ReleaseItems(self);
+    internal static unsafe void Release(mh* self) => ReleaseItems(self);
+    internal static unsafe void Release(mi* self) => ReleaseItems(self);
+    internal static unsafe void Release(mo* self) => ReleaseItems(self);
+    internal static unsafe void Release(ml* self) => ReleaseItems(self);
+    internal static unsafe void Release(mn* self) => ReleaseItems(self);
+    internal static unsafe void Release(mj* self) => ReleaseItems(self);
+    internal static unsafe void Release(mk* self) => ReleaseItems(self);
+    internal static unsafe void Release(lt* self) => ReleaseItems(self);
 
     /// <summary>Crypto++ SecBlock wipe: zeroes count 4-byte words at pointer.</summary>
-    internal static unsafe void dmj(CryptoPP_oblazo.ih* self, int pointer, uint count)
+    internal static unsafe void Deallocate(CryptoPP_oblazo.ih* self, int pointer, uint count)
     {
         for (uint i = 0u; i < count; i++)
             ((int*)pointer)[i] = 0;
     }
 
-    internal static unsafe void dkd(CryptoPP_oblazo.AlgorithmParametersBase* self)
+    internal static unsafe void Destroy(CryptoPP_oblazo.AlgorithmParametersBase* self)
     {
     }
 
-    internal static unsafe void dlm(CryptoPP_oblazo.hk* self)
+    internal static unsafe void Destroy(CryptoPP_oblazo.hk* self)
     {
     }
 
-    internal static unsafe void dlz(CryptoPP_oblazo.DES_EDE2.Base* self)
+    internal static unsafe void Destroy(CryptoPP_oblazo.DES_EDE2.Base* self)
     {
     }
 }

@@ -1,5 +1,5 @@
-// Stand-ins for what is not rebuilt here: TinyXML's parse of a mapping's node (daj) and the WFS
-// filter evaluation against the schemas (fay).
+// Stand-ins for what is not rebuilt here: TinyXML's parse of a mapping's node (Parse) and the WFS
+// filter evaluation against the schemas (ParseFilter).
 using System.Runtime.InteropServices;
 
 internal partial class Module1
@@ -9,7 +9,7 @@ internal partial class Module1
     /// accepts a present node and refuses null.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool daj(Base_Mapping* self, TD.TiXmlNode* node)
+    internal static unsafe bool Parse(Base_Mapping* self, TD.TiXmlNode* node)
     {
         return node != null;
     }
@@ -19,7 +19,7 @@ internal partial class Module1
     /// elements and succeeds; any other filter is refused with a message in error.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool fay(Schemas* schemas, Text* filter, Text* error, Connection* connection, std.bu* elements, Requests.WFS.WFS_Feature_Request* cur_request, Pipes.Connected_Pipe* pipe)
+    internal static unsafe bool ParseFilter(Schemas* schemas, Text* filter, Text* error, Connection* connection, std.bu* elements, Requests.WFS.WFS_Feature_Request* cur_request, Pipes.Connected_Pipe* pipe)
     {
         if (*(int*)((nint)filter + 4) == 0)
             return true;

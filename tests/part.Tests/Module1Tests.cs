@@ -29,7 +29,7 @@ public unsafe class Module1Tests
 
     static Text* NewText(string value)
     {
-        Text* text = Module1.fnn(Block<Text>(12));
+        Text* text = Module1.Initialize(Block<Text>(12));
         Module1.SetText(text, value);
         return text;
     }
@@ -44,7 +44,7 @@ public unsafe class Module1Tests
     static T* Record<T>(uint size, string text, int value) where T : unmanaged
     {
         T* record = Block<T>(size);
-        Module1.fnn((Text*)record, NewText(text));
+        Module1.Initialize((Text*)record, NewText(text));
         *(int*)((nint)record + 12) = value;
         return record;
     }
@@ -54,48 +54,48 @@ public unsafe class Module1Tests
     {
         std.gj* list = Block<std.gj>(12);
         foreach (string word in new[] { "a", "b", "c", "d" })
-            Module1.dif(list, NewText(word));
-        Module1.dif(list, (Text*)At(list, 0, 12));
+            Module1.PushBack(list, NewText(word));
+        Module1.PushBack(list, (Text*)At(list, 0, 12));
         Assert.Equal(6, (Word(list, 8) - Word(list, 0)) / 12);
-        Module1.fyj(list, (Text*)At(list, 4, 12));
+        Module1.Append(list, (Text*)At(list, 4, 12));
         Assert.Equal(new[] { "a", "b", "c", "d", "a", "a" }, new[] { 0, 1, 2, 3, 4, 5 }.Select(i => S(At(list, i, 12))));
-        Module1.dio(list, (Text*)At(list, 4, 12), (Text*)At(list, 6, 12));
+        Module1.DestroyRange(list, (Text*)At(list, 4, 12), (Text*)At(list, 6, 12));
         Assert.Equal(0, Word(At(list, 4, 12), 0));
-        Module1.dig(list);
+        Module1.Destroy(list);
         AssertReleased(list);
 
-        Assert.True(Module1.dcv(null, NewText("B"), NewText("a")));
-        Assert.False(Module1.dcv(null, NewText("ab"), NewText("ab")));
+        Assert.True(Module1.Less(null, NewText("B"), NewText("a")));
+        Assert.False(Module1.Less(null, NewText("ab"), NewText("ab")));
     }
 
     [Fact]
     public void ProviderLists_AppendClearAssignCopyAndDestroy()
     {
         Provider_Details* details = Block<Provider_Details>(40);
-        Module1.fnn((Text*)details, NewText("WFS"));
-        Module1.fnn((Text*)((nint)details + 24), NewText("http://maps"));
+        Module1.Initialize((Text*)details, NewText("WFS"));
+        Module1.Initialize((Text*)((nint)details + 24), NewText("http://maps"));
         *((byte*)details + 36) = 1;
         std.fa* list = Block<std.fa>(12);
-        Module1.dfs(list, details);
-        Module1.dfs(list, (Provider_Details*)At(list, 0, 40));
+        Module1.PushBack(list, details);
+        Module1.PushBack(list, (Provider_Details*)At(list, 0, 40));
         Assert.Equal(2, Count(list, 40));
         Assert.Equal("http://maps", S((void*)((nint)At(list, 1, 40) + 24)));
         Assert.Equal(1, *((byte*)At(list, 1, 40) + 36));
 
         Provider_Details* assigned = Block<Provider_Details>(40);
-        Module1.dgr(assigned, details);
+        Module1.Assign(assigned, details);
         Assert.Equal("WFS", S(assigned));
         Provider_Details* copies = Block<Provider_Details>(80);
-        Assert.Equal((nint)copies + 80, (nint)Module1.dgp((Provider_Details*)At(list, 0, 40), (Provider_Details*)At(list, 2, 40), copies, null));
+        Assert.Equal((nint)copies + 80, (nint)Module1.CopyProviderDetails((Provider_Details*)At(list, 0, 40), (Provider_Details*)At(list, 2, 40), copies, null));
         Assert.Equal("http://maps", S((void*)((nint)copies + 64)));
-        Module1.dga(null, copies, (Provider_Details*)((nint)copies + 80));
+        Module1.DestroyRange(null, copies, (Provider_Details*)((nint)copies + 80));
         Assert.Equal(0, Word(copies, 40));
 
         int storage = Word(list, 0);
-        Module1.dft(list);
+        Module1.Clear(list);
         Assert.Equal(new[] { storage, storage }, new[] { Word(list, 0), Word(list, 4) });
-        Module1.dfs(list, details);
-        Module1.dfq(list);
+        Module1.PushBack(list, details);
+        Module1.Destroy(list);
         AssertReleased(list);
     }
 
@@ -103,8 +103,8 @@ public unsafe class Module1Tests
     public void PropertyAndPointerLists_AppendClearAndRelease()
     {
         std.gk* properties = Block<std.gk>(12);
-        Module1.dih(properties, Record<Responses.Conn_Property>(56, "user", 7));
-        Module1.dih(properties, (Responses.Conn_Property*)At(properties, 0, 56));
+        Module1.PushBack(properties, Record<Responses.Conn_Property>(56, "user", 7));
+        Module1.PushBack(properties, (Responses.Conn_Property*)At(properties, 0, 56));
         Assert.Equal(new[] { "user", "user" }, new[] { S(At(properties, 0, 56)), S(At(properties, 1, 56)) });
         Assert.Equal(7, Word(At(properties, 1, 56), 12));
         Module1.Destroy(properties);
@@ -112,12 +112,12 @@ public unsafe class Module1Tests
 
         Element* element = Block<Element>(32);
         std.bu* elements = Block<std.bu>(12);
-        Module1.dcl(elements, &element);
-        Module1.dcl(elements, (Element**)At(elements, 0, 4));
+        Module1.PushBack(elements, &element);
+        Module1.PushBack(elements, (Element**)At(elements, 0, 4));
         Assert.Equal(new[] { (int)element, (int)element }, new[] { *(int*)At(elements, 0, 4), *(int*)At(elements, 1, 4) });
-        Module1.dck((std.bt*)elements);
+        Module1.Clear((std.bt*)elements);
         Assert.Equal(0, Count(elements, 4));
-        Module1.dci((std.bt*)elements);
+        Module1.Destroy((std.bt*)elements);
         AssertReleased(elements);
 
         std.px* transactions = Block<std.px>(12);
@@ -194,7 +194,7 @@ public unsafe class Module1Tests
 
         Requests.Property_Read_Helper* helper = Module1.Initialize(Dirty<Requests.Property_Read_Helper>(32));
         Assert.Equal(new[] { 0, 0, 0 }, new[] { Word(helper, 20), Word(helper, 24), Word(helper, 28) });
-        Module1.fni((Text*)((nint)helper + 20), NewText("value"));
+        Module1.Assign((Text*)((nint)helper + 20), NewText("value"));
         Module1.Destroy(helper);
         Assert.Equal(0, Word(helper, 20));
     }
@@ -210,9 +210,9 @@ public unsafe class Module1Tests
     [Fact]
     public void QueuedRequests_CopyLookUpAndRelease()
     {
-        std.mc* queue = (std.mc*)((nint)Module1.dkl() + 96);
+        std.mc* queue = (std.mc*)((nint)Module1.GetServer() + 96);
         Queued_Request* requests = Block<Queued_Request>(72);
-        Module1.dqv(requests, Queued("a.model", 41));
+        Module1.Assign(requests, Queued("a.model", 41));
         Assert.Equal((nint)requests + 48, (nint)Module1.CopyQueuedRequests(requests, (Queued_Request*)((nint)requests + 24), (Queued_Request*)((nint)requests + 24)));
         Assert.Equal(new[] { "a.model", "41" }, new[] { S((void*)((nint)requests + 24)), Word(requests, 36).ToString() });
         Assert.Equal((nint)requests + 72, (nint)Module1.CopyQueuedRequests(requests, (Queued_Request*)((nint)requests + 24), (Queued_Request*)((nint)requests + 48), null));
@@ -220,12 +220,12 @@ public unsafe class Module1Tests
         *(int*)queue = (int)requests;
         ((int*)queue)[1] = ((int*)queue)[2] = (int)requests + 72;
 
-        Assert.True(Module1.dkw(Module1.dkl(), 41));
-        Assert.False(Module1.dkw(Module1.dkl(), 42));
-        Module1.drg(queue);
+        Assert.True(Module1.HasTask(Module1.GetServer(), 41));
+        Assert.False(Module1.HasTask(Module1.GetServer(), 42));
+        Module1.Clear(queue);
         Assert.Equal(0, Word(requests, 0));
-        Assert.False(Module1.dkw(Module1.dkl(), 41));
-        Module1.drc(queue);
+        Assert.False(Module1.HasTask(Module1.GetServer(), 41));
+        Module1.Destroy(queue);
         AssertReleased(queue);
     }
 
@@ -233,14 +233,14 @@ public unsafe class Module1Tests
     public void PropertySet_SettingAKeyTwiceReplacesItsValue()
     {
         Connection* connection = Block<Connection>(28);
-        Property_Set* properties = Module1.dpl(Module1.dfl(connection));
-        Module1.dpm(properties, NewText("server"), NewText("one"));
-        Module1.dpm(properties, NewText("port"), NewText("80"));
-        Module1.dpm(properties, NewText("server"), NewText("two"));
-        Module1.dpm(properties, NewText("timeout"), NewText("5"));
+        Property_Set* properties = Module1.Initialize(Module1.GetProperties(connection));
+        Module1.SetProperty(properties, NewText("server"), NewText("one"));
+        Module1.SetProperty(properties, NewText("port"), NewText("80"));
+        Module1.SetProperty(properties, NewText("server"), NewText("two"));
+        Module1.SetProperty(properties, NewText("timeout"), NewText("5"));
         Assert.Equal(3, Word(properties, 4));
-        Assert.Equal("two", S(Module1.dpq((std.fb*)properties, NewText("server"))));
-        Assert.Equal("80", S(Module1.dpq((std.fb*)properties, NewText("port"))));
+        Assert.Equal("two", S(Module1.FindOrInsert((std.fb*)properties, NewText("server"))));
+        Assert.Equal("80", S(Module1.FindOrInsert((std.fb*)properties, NewText("port"))));
     }
 
     /// <summary>A root and its two children, size bytes each, with a value set by value; every free link ends at a nil head.</summary>
@@ -262,40 +262,40 @@ public unsafe class Module1Tests
     [Fact]
     public void MapTrees_StartWithAHeadAndFreeTheirNodes()
     {
-        foreach (nint tree in new[] { (nint)Module1.ddb(Block<std.cf>(8), null, null), (nint)Module1.ddg(Block<std.cg>(8), null), (nint)Module1.ddn(Block<std.cm>(8), null),
-            (nint)Module1.dpu(Block<std.ff>(8), null, null), (nint)Module1.InitializeContainer(Block<std.pe>(8), null), (nint)Module1.InitializeContainer(Block<std.pg>(8), null),
+        foreach (nint tree in new[] { (nint)Module1.InitializeContainer(Block<std.cf>(8), null, null), (nint)Module1.InitializeContainer(Block<std.cg>(8), null), (nint)Module1.InitializeContainer(Block<std.cm>(8), null),
+            (nint)Module1.InitializeContainer(Block<std.ff>(8), null, null), (nint)Module1.InitializeContainer(Block<std.pe>(8), null), (nint)Module1.InitializeContainer(Block<std.pg>(8), null),
             (nint)Module1.InitializeContainer(Block<std.rc>(8), null, null) })
         {
             int head = Word((void*)tree, 0);
             Assert.Equal(new[] { head, head, head, 1, 1 }, new[] { Word((void*)head, 0), Word((void*)head, 4), Word((void*)head, 8), *((byte*)head + 12), *((byte*)head + 13) });
         }
 
-        nint[] nodes = Tree(28, node => Module1.fnn((Text*)(node + 16), NewText("key")));
-        Module1.ddk(null, (std.cl*)nodes[0]);
+        nint[] nodes = Tree(28, node => Module1.Initialize((Text*)(node + 16), NewText("key")));
+        Module1.EraseTree(null, (std.cl*)nodes[0]);
         Assert.All(nodes, node => Assert.Equal(0, Word((void*)node, 16)));
-        nodes = Tree(32, node => Module1.fnn((Text*)(node + 16), NewText("key")));
+        nodes = Tree(32, node => Module1.Initialize((Text*)(node + 16), NewText("key")));
         Module1.EraseTree(null, (std.pl*)nodes[0]);
         Assert.All(nodes, node => Assert.Equal(0, Word((void*)node, 16)));
         nodes = Tree(40, node => { *(int*)(node + 16) = (int)Module1.@new(32); *(int*)(node + 32) = 9; *(int*)(node + 36) = 15; });
-        Module1.ddh(null, (std.cp*)nodes[0]);
+        Module1.EraseTree(null, (std.cp*)nodes[0]);
         Assert.All(nodes, node => Assert.Equal(new[] { 0, 7 }, new[] { Word((void*)node, 32), Word((void*)node, 36) }));
         nodes = Tree(24, node => { });
-        Module1.dmn(null, (std.ia*)nodes[0]);
+        Module1.EraseTree(null, (std.ia*)nodes[0]);
         for (int i = 0; i < 3; i++)
             Assert.Contains((nint)Module1.@new(24), nodes);
-        Assert.True(Module1.dea(0, null) == null);
+        Assert.True(Module1.AllocateNodes(0, (std.cl*)null) == null);
     }
 
     [Fact]
     public void NodeAllocators_RefuseCountsPastTheirGuard()
     {
-        Assert.Throws<OutOfMemoryException>(() => Module1.dea(153391690u, null));
-        Assert.Throws<OutOfMemoryException>(() => Module1.dgw(107374183u, null));
-        Assert.Throws<OutOfMemoryException>(() => Module1.dmv(178956971u, null));
+        Assert.Throws<OutOfMemoryException>(() => Module1.AllocateNodes(153391690u, (std.cl*)null));
+        Assert.Throws<OutOfMemoryException>(() => Module1.AllocateNodes(107374183u, (std.fk*)null));
+        Assert.Throws<OutOfMemoryException>(() => Module1.AllocateNodes(178956971u, (std.ia*)null));
         Assert.Throws<OutOfMemoryException>(() => Module1.AllocateNodes(56512728u, (std.pj*)null));
         Assert.Throws<OutOfMemoryException>(() => Module1.AllocateNodes(134217728u, (std.pl*)null));
         Assert.Throws<OutOfMemoryException>(() => Module1.AllocateNodes(59652324u, (std.rg*)null));
-        Assert.True(Module1.dmv(2, null) != null);
+        Assert.True(Module1.AllocateNodes(2, (std.ia*)null) != null);
     }
 
     static std.bn* Narrow(string value)
@@ -304,7 +304,7 @@ public unsafe class Module1Tests
         sbyte* chars = Block<sbyte>((uint)value.Length + 1);
         for (int i = 0; i < value.Length; i++)
             chars[i] = (sbyte)value[i];
-        return Module1.dey(text, chars);
+        return Module1.Initialize(text, chars);
     }
 
     static string Narrow(std.bn* text) => new string(Word(text, 20) < 16 ? (sbyte*)text : (sbyte*)Word(text, 0), 0, Word(text, 16));
@@ -315,16 +315,16 @@ public unsafe class Module1Tests
         std.bn* small = Narrow("short");
         std.bn* large = Narrow("a string longer than sixteen");
         Assert.Equal(new[] { "short", "a string longer than sixteen" }, new[] { Narrow(small), Narrow(large) });
-        Assert.Equal("a string longer than sixteen", Narrow(Module1.dey(Block<std.bn>(24), large)));
+        Assert.Equal("a string longer than sixteen", Narrow(Module1.Initialize(Block<std.bn>(24), large)));
 
         std.bn* moved = Block<std.bn>(24);
-        Module1.dns(moved, small);
+        Module1.Move(moved, small);
         Assert.Equal(new[] { "short", "" }, new[] { Narrow(moved), Narrow(small) });
         int heap = Word(large, 0);
-        Module1.dns(moved, large);
+        Module1.Move(moved, large);
         Assert.Equal(new[] { heap, 0, 15 }, new[] { Word(moved, 0), Word(large, 16), Word(large, 20) });
         Assert.Equal("a string longer than sixteen", Narrow(moved));
-        Module1.der(moved);
+        Module1.Destroy(moved);
         Assert.Equal(new[] { 0, 15 }, new[] { Word(moved, 16), Word(moved, 20) });
     }
 
@@ -343,7 +343,7 @@ public unsafe class Module1Tests
         Module1.InitializeWideBuffer(buffer, Wide(longText));
         Assert.Equal(1024, Word(buffer, 2052));
         Assert.Equal(longText, new string((char*)Word(buffer, 2048)));
-        Module1.dch(buffer);
+        Module1.Destroy(buffer);
         AssertFreed(Word(buffer, 2048), 2050);
     }
 
@@ -352,29 +352,29 @@ public unsafe class Module1Tests
     {
         Base_Mapping* mapping = Block<Base_Mapping>(56);
         Element* element = Block<Element>(32);
-        Assert.True(Module1.daw((Attribute_Mapping*)mapping) == null);
-        Module1.dah(mapping, element);
-        Assert.Equal((nint)element + 24, (nint)Module1.daw((Attribute_Mapping*)mapping));
+        Assert.True(Module1.GetAttributes((Attribute_Mapping*)mapping) == null);
+        Module1.SetElement(mapping, element);
+        Assert.Equal((nint)element + 24, (nint)Module1.GetAttributes((Attribute_Mapping*)mapping));
         *(int*)((nint)mapping + 52) = 9;
-        Module1.dbs((Vertex_Attribute_Mapping*)mapping, element);
+        Module1.SetElement((Vertex_Attribute_Mapping*)mapping, element);
         Assert.Equal(0, Word(mapping, 52));
         *(int*)((nint)mapping + 52) = 9;
-        Module1.dcd((Segment_Attribute_Mapping*)mapping, null);
+        Module1.SetElement((Segment_Attribute_Mapping*)mapping, null);
         Assert.Equal(new[] { 0, 0 }, new[] { Word(mapping, 52), Word(mapping, 4) });
 
-        Module1.fnn((Text*)((nint)mapping + 8), NewText("layer"));
-        Module1.fnn((Text*)((nint)mapping + 36), NewText("z"));
+        Module1.Initialize((Text*)((nint)mapping + 8), NewText("layer"));
+        Module1.Initialize((Text*)((nint)mapping + 36), NewText("z"));
         *((byte*)mapping + 32) = 1;
         Base_Mapping* copy = Block<Base_Mapping>(56);
-        Module1.daq(mapping, copy);
+        Module1.CopyTo(mapping, copy);
         Assert.Equal(new[] { "layer", "", "z", "1" }, new[] { S((void*)((nint)copy + 8)), S((void*)((nint)copy + 20)), S((void*)((nint)copy + 36)), (*((byte*)copy + 32)).ToString() });
 
         Assert.Equal(new[] { Attribute_Mapping_Type.Attribute, Attribute_Mapping_Type.Property, Attribute_Mapping_Type.Vertex, Attribute_Mapping_Type.Segment },
-            new[] { Module1.dat(null), Module1.dbg(null), Module1.dbv(null), Module1.dcf(null) });
+            new[] { Module1.GetMappingType((Attribute_Mapping*)null), Module1.GetMappingType((Property_Mapping*)null), Module1.GetMappingType((Vertex_Attribute_Mapping*)null), Module1.GetMappingType((Segment_Attribute_Mapping*)null) });
         Assert.Equal(Attribute_Mapping_Status.Not_Supported, Module1.dan(mapping, (Text*)null));
         Assert.False(Module1.dag(mapping));
-        Assert.True(Module1.dbk((Property_Mapping*)mapping, (TD.TiXmlNode*)element));
-        Assert.False(Module1.dbk((Property_Mapping*)mapping, null));
+        Assert.True(Module1.Parse((Property_Mapping*)mapping, (TD.TiXmlNode*)element));
+        Assert.False(Module1.Parse((Property_Mapping*)mapping, null));
     }
 
     [Fact]
@@ -396,8 +396,8 @@ public unsafe class Module1Tests
             }
             fixed (char* line = "error")
                 Module1.error_log_add_line(line);
-            Module1.czt(null);
-            Module1.czu(null);
+            Module1.Destroy((Message_Log_Messages*)null);
+            Module1.Destroy((Error_Log_Messages*)null);
         }
         finally
         {
@@ -430,7 +430,7 @@ public unsafe class Module1Tests
         Module1.dhq(fdo);
         Assert.Equal(1, *((byte*)fdo + 32));
         Assert.False(Module1.dht(fdo));
-        Assert.Equal(1234, (nint)Module1.dhv(fdo));
+        Assert.Equal(1234, (nint)Module1.GetFdoConnection(fdo));
     }
 
     [Fact]
@@ -471,10 +471,10 @@ public unsafe class Module1Tests
     [Fact]
     public void Server_SetsTheModelAndRunsItsExitHandlers()
     {
-        FDOServer* server = Module1.dkl();
-        Assert.True(server == Module1.dkl());
+        FDOServer* server = Module1.GetServer();
+        Assert.True(server == Module1.GetServer());
         Assert.Equal((int)server, Word(server, 96 + 48));
-        Responses.Response* response = Module1.dkz(server, NewText("site.model"));
+        Responses.Response* response = Module1.SetModel(server, NewText("site.model"));
         Assert.True(response != null);
         Assert.Equal(new[] { "site.model", "0" }, new[] { S(Module1.current_project), Word(Module1.current_project, 12).ToString() });
 
@@ -489,7 +489,7 @@ public unsafe class Module1Tests
         Queued_Request* queued = Queued("b.model", 3);
         *(int*)queue = (int)queued;
         ((int*)queue)[1] = ((int*)queue)[2] = (int)queued + 24;
-        Module1.dfa();
+        Module1.RegisterServerExitHandler();
         handlers = ((Delegate)exit.GetValue(AppDomain.CurrentDomain)).GetInvocationList();
         handlers[handlers.Length - 1].DynamicInvoke(null, EventArgs.Empty);
         AssertReleased(queue);
@@ -499,13 +499,13 @@ public unsafe class Module1Tests
     [Fact]
     public void LocksAndErrors_MapSetUpFailuresAndThrow()
     {
-        Assert.Equal(0, Module1.dja(Block<CCriticalSection>(32)));
-        Assert.Equal(unchecked((int)0x80070057), Module1.dja((CCriticalSection*)(-8)));
-        Assert.Throws<OutOfMemoryException>(() => Module1.dnr(-2147024882));
-        Assert.Equal(unchecked((int)0x80004005), Assert.Throws<COMException>(() => Module1.dnr(unchecked((int)0x80004005))).ErrorCode);
+        Assert.Equal(0, Module1.Initialize(Block<CCriticalSection>(32)));
+        Assert.Equal(unchecked((int)0x80070057), Module1.Initialize((CCriticalSection*)(-8)));
+        Assert.Throws<OutOfMemoryException>(() => Module1.AtlThrow(-2147024882));
+        Assert.Equal(unchecked((int)0x80004005), Assert.Throws<COMException>(() => Module1.AtlThrow(unchecked((int)0x80004005))).ErrorCode);
         CSingleLock* singleLock = Block<CSingleLock>(12);
         *(int*)((nint)singleLock + 8) = 1;
-        Module1.diz(singleLock);
+        Module1.Destroy(singleLock);
         Assert.Equal(0, Word(singleLock, 8));
     }
 
@@ -541,7 +541,7 @@ public unsafe class Module1Tests
         key[0] = key[1] = 77;
         *(int*)((nint)des + 140) = (int)key;
         *(int*)((nint)des + 136) = 2;
-        Module1.dmc(des);
+        Module1.Destroy(des);
         Assert.Equal(0, key[0] | key[1]);
     }
 }

@@ -26,8 +26,7 @@ internal partial class Module1
 
     internal static unsafe Queued_Request* CopyQueuedRequests(Queued_Request* first, Queued_Request* last, Queued_Request* destination, std.me* allocator)
     {
-        std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-        return CopyQueuedRequests(first, last, destination, allocator, tag);
+        return CopyQueuedRequests(first, last, destination, allocator, default(std._Nonscalar_ptr_iterator_tag));
     }
 
     internal static unsafe void RegisterExitHandler()
@@ -298,7 +297,7 @@ internal partial class Module1
             // The Text at offset 16 is released before the node memory, so its own storage is not
             // lost.
             Destroy((Text*)((nint)node + 16));
-            delete((void*)node);
+            delete(node);
             node = left;
         }
     }
@@ -500,7 +499,7 @@ internal partial class Module1
             {
                 if (!constructed)
                 {
-                    delete((void*)target, (void*)target);
+                    delete(target, target);
                 }
             }
             *(int*)((nint)vector + 4) = *(int*)((nint)vector + 4) + 4;
@@ -638,7 +637,7 @@ internal partial class Module1
             {
                 if (!constructed)
                 {
-                    delete((void*)target, (void*)target);
+                    delete(target, target);
                 }
             }
             *(int*)((nint)vector + 4) = *(int*)((nint)vector + 4) + 28;
@@ -663,7 +662,7 @@ internal partial class Module1
             {
                 if (!constructed)
                 {
-                    delete((void*)target, (void*)target);
+                    delete(target, target);
                 }
             }
             *(int*)((nint)vector + 4) = *(int*)((nint)vector + 4) + 28;
@@ -798,7 +797,7 @@ internal partial class Module1
         {
             if (!constructed)
             {
-                delete((void*)memory);
+                delete(memory);
             }
         }
         return response;
@@ -843,7 +842,7 @@ internal partial class Module1
             {
                 if (!constructed)
                 {
-                    delete((void*)target, (void*)target);
+                    delete(target, target);
                 }
             }
             *(int*)((nint)vector + 4) = *(int*)((nint)vector + 4) + 4;
@@ -911,7 +910,7 @@ internal partial class Module1
 
     internal static unsafe void FreeNode(std.rh* allocator, std.rg* node)
     {
-        delete((void*)node);
+        delete(node);
     }
 
     internal static unsafe std.rj* InitializeIterator(std.rj* iterator, std.rg* node, std.ri* owner)
@@ -945,14 +944,14 @@ internal partial class Module1
     /// </summary>
     internal static unsafe String_Base** CopyPointers(String_Base** first, String_Base** last, String_Base** destination, std.re* allocator)
     {
-        uint size = (uint)(int)(((nint)last - (nint)first >> 2) * 4);
-        return (String_Base**)((nint)memmove((void*)destination, (void*)first, size) + (int)size);
+        uint size = (uint)(((nint)last - (nint)first >> 2) * 4);
+        return (String_Base**)((nint)memmove(destination, first, size) + (int)size);
     }
 
     internal static unsafe String_Base** CopyPointers(String_Base** first, String_Base** last, String_Base** destination, std.re* allocator, std._Scalar_ptr_iterator_tag tag)
     {
-        uint size = (uint)(int)(((nint)last - (nint)first >> 2) * 4);
-        return (String_Base**)((nint)memmove((void*)destination, (void*)first, size) + (int)size);
+        uint size = (uint)(((nint)last - (nint)first >> 2) * 4);
+        return (String_Base**)((nint)memmove(destination, first, size) + (int)size);
     }
 
     internal static unsafe Requests.Request_Type GetRequestType(Requests.Create_Feature_Request* request)
@@ -993,7 +992,7 @@ internal partial class Module1
             {
                 if (!constructed)
                 {
-                    delete((void*)target, (void*)target);
+                    delete(target, target);
                 }
             }
             *(int*)((nint)vector + 4) = *(int*)((nint)vector + 4) + 64;
@@ -1018,7 +1017,7 @@ internal partial class Module1
             {
                 if (!constructed)
                 {
-                    delete((void*)target, (void*)target);
+                    delete(target, target);
                 }
             }
             *(int*)((nint)vector + 4) = *(int*)((nint)vector + 4) + 64;
@@ -1152,7 +1151,7 @@ internal partial class Module1
             {
                 if (!constructed)
                 {
-                    delete((void*)target, (void*)target);
+                    delete(target, target);
                 }
             }
             *(int*)((nint)vector + 4) = *(int*)((nint)vector + 4) + 36;
@@ -1177,7 +1176,7 @@ internal partial class Module1
             {
                 if (!constructed)
                 {
-                    delete((void*)target, (void*)target);
+                    delete(target, target);
                 }
             }
             *(int*)((nint)vector + 4) = *(int*)((nint)vector + 4) + 36;

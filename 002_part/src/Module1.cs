@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using std;
 
@@ -172,7 +171,7 @@ internal partial class Module1
         char* buffer = (char*)*(int*)((nint)self + 2048);
         if (buffer != null)
         {
-            DeleteArray((void*)buffer);
+            DeleteArray(buffer);
         }
     }
 
@@ -216,7 +215,7 @@ internal partial class Module1
             finally
             {
                 if (!constructed)
-                    delete((void*)slot, (void*)slot);
+                    delete(slot, slot);
             }
         }
         else
@@ -275,7 +274,7 @@ internal partial class Module1
 
     internal static unsafe void FreeNode(std.cm* self, std.cl* _Pnode)
     {
-        delete((void*)_Pnode);
+        delete(_Pnode);
     }
 
     internal static unsafe std.co* InitializeIterator(std.co* self, std.cl* _Pnode, std.cn* _Plist)
@@ -304,7 +303,7 @@ internal partial class Module1
             node = (std.cp*)*(int*)node;
             // The value at offset 16 is destroyed before its node's memory is released.
             Tidy((std.bo*)((nint)_Rootnode + 16), true, 0u);
-            delete((void*)_Rootnode);
+            delete(_Rootnode);
             _Rootnode = node;
         }
     }
@@ -318,7 +317,7 @@ internal partial class Module1
             EraseTree(self, (std.cl*)*(int*)((nint)node + 8));
             node = (std.cl*)*(int*)node;
             Destroy((Text*)((nint)_Rootnode + 16));
-            delete((void*)_Rootnode);
+            delete(_Rootnode);
             _Rootnode = node;
         }
     }
@@ -440,7 +439,7 @@ internal partial class Module1
             finally
             {
                 if (!constructed)
-                    delete((void*)slot, (void*)slot);
+                    delete(slot, slot);
             }
         }
         else
@@ -458,7 +457,7 @@ internal partial class Module1
             finally
             {
                 if (!constructed)
-                    delete((void*)slot, (void*)slot);
+                    delete(slot, slot);
             }
         }
         *(int*)((nint)self + 4) += 40;
@@ -525,7 +524,7 @@ internal partial class Module1
 
     internal static unsafe void FreeNode(std.fh* self, std.fk* _Pnode)
     {
-        delete((void*)_Pnode);
+        delete(_Pnode);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -542,8 +541,7 @@ internal partial class Module1
 
     internal static unsafe Provider_Details* CopyProviderDetails(Provider_Details* _First, Provider_Details* _Last, Provider_Details* _Dest, std.fi* _Al)
     {
-        std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-        return CopyProviderDetails(_First, _Last, _Dest, _Al, tag);
+        return CopyProviderDetails(_First, _Last, _Dest, _Al, default(std._Nonscalar_ptr_iterator_tag));
     }
 
     internal static unsafe Provider_Details* Assign(Provider_Details* self, Provider_Details* source)
@@ -624,7 +622,7 @@ internal partial class Module1
             finally
             {
                 if (!constructed)
-                    delete((void*)slot, (void*)slot);
+                    delete(slot, slot);
             }
         }
         else
@@ -642,7 +640,7 @@ internal partial class Module1
             finally
             {
                 if (!constructed)
-                    delete((void*)slot, (void*)slot);
+                    delete(slot, slot);
             }
         }
         *(int*)((nint)self + 4) += 12;
@@ -678,7 +676,7 @@ internal partial class Module1
             finally
             {
                 if (!constructed)
-                    delete((void*)slot, (void*)slot);
+                    delete(slot, slot);
             }
         }
         else
@@ -696,7 +694,7 @@ internal partial class Module1
             finally
             {
                 if (!constructed)
-                    delete((void*)slot, (void*)slot);
+                    delete(slot, slot);
             }
         }
         *(int*)((nint)self + 4) += 56;
@@ -791,12 +789,11 @@ internal partial class Module1
         finally
         {
             if (!constructed)
-                delete((void*)memory);
+                delete(memory);
         }
         return response;
     }
 
-    [SpecialName]
     internal static unsafe std.bn* Initialize(std.bn* self, std.bn* _Right)
     {
         *(int*)((nint)self + 16) = 0;
@@ -872,7 +869,7 @@ internal partial class Module1
         {
             EraseTree(self, (std.ia*)*(int*)((nint)node + 8));
             node = (std.ia*)*(int*)node;
-            delete((void*)_Rootnode);
+            delete(_Rootnode);
             _Rootnode = node;
         }
     }
@@ -913,7 +910,7 @@ internal partial class Module1
 
     internal static unsafe void FreeNode(std.hh* self, std.ia* _Newnode)
     {
-        delete((void*)_Newnode);
+        delete(_Newnode);
     }
 
     internal static unsafe void Destroy(CryptoPP_oblazo.ik* self)
@@ -950,7 +947,7 @@ internal partial class Module1
         {
             uint count = (uint)(*(int*)((nint)_Right + 16) + 1);
             if (count != 0u)
-                memmove((void*)self, (void*)_Right, count);
+                memmove(self, _Right, count);
         }
         else
         {
@@ -967,7 +964,7 @@ internal partial class Module1
             finally
             {
                 if (!moved)
-                    delete((void*)slot, (void*)self);
+                    delete(slot, self);
             }
             *(int*)_Right = 0;
         }
@@ -1077,7 +1074,7 @@ internal partial class Module1
             finally
             {
                 if (!constructed)
-                    delete((void*)slot, (void*)slot);
+                    delete(slot, slot);
             }
         }
         else
@@ -1095,7 +1092,7 @@ internal partial class Module1
             finally
             {
                 if (!constructed)
-                    delete((void*)slot, (void*)slot);
+                    delete(slot, slot);
             }
         }
         *(int*)((nint)self + 4) += 12;

@@ -62,8 +62,6 @@ namespace SyvaTia
 
 
         protected override bool AfterCopyFiles() {
-            string product_version = InstallerGlobals.ProductVersion;
-            
             //Simplified product version is the first section of the version number (i.e. 11.00.xyz.abc would be 11)
             string[] version_sections = InstallerGlobals.ProductVersion.Split('.');
 

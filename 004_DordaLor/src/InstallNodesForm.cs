@@ -75,8 +75,7 @@ namespace DordaLor
         private bool GetUserPath(out string path)
         {
             path = null;
-            Microsoft.Win32.RegistryKey lkm = null;
-            lkm = Microsoft.Win32.RegistryKey.OpenBaseKey(
+            Microsoft.Win32.RegistryKey lkm = Microsoft.Win32.RegistryKey.OpenBaseKey(
                 Microsoft.Win32.RegistryHive.LocalMachine,
                 Microsoft.Win32.RegistryView.Registry32
             );
@@ -322,8 +321,7 @@ namespace DordaLor
                         XmlNamespaceManager nsmgr = new XmlNamespaceManager(mod_file.NameTable);
                         nsmgr.AddNamespace("td", "http://www.oblazo.com/schema/xml12d-10.0");
                         XmlNodeList node_list = GetNodes(source);
-                        XmlNode destination_nodes = null;
-                        destination_nodes = mod_file.LastChild.SelectSingleNode("td:nodes", nsmgr);
+                        XmlNode destination_nodes = mod_file.LastChild.SelectSingleNode("td:nodes", nsmgr);
                         // The existing children are snapshotted and removed (the element keeps its
                         // attributes), so the imported entries can be spliced in ahead of them and
                         // the whole list re-attached in order. For example, existing [a, b] and
@@ -451,14 +449,7 @@ namespace DordaLor
                         )
                     );
             }
-            try
-            {
-                File.Copy(file, name);
-            }
-            catch
-            {
-                throw;
-            }
+            File.Copy(file, name);
             return name;
         }
 
@@ -521,7 +512,7 @@ namespace DordaLor
         {
             SaveFileDialog saveFileDialog1 = new SaveFileDialog();
             saveFileDialog1.Title = "Select a destination file";
-            saveFileDialog1.Filter = string.Format("*.4d (Nodes file)|*.4d", _version);
+            saveFileDialog1.Filter = "*.4d (Nodes file)|*.4d";
             saveFileDialog1.FilterIndex = 1;
             saveFileDialog1.RestoreDirectory = true;
             // The overwrite prompt is off because choosing an existing file is the normal case

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 
 /// <summary>
-/// Runs a few of Module1's jobs on its own input and prints what came back.
+/// Runs a few of Module1's operations on its own input and prints what came back.
 /// </summary>
 internal static unsafe class Program
 {

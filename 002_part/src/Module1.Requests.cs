@@ -411,7 +411,7 @@ internal partial class Module1
     /// Strings shorter than 1024 characters stay inline and leave the heap pointer zero; longer
     /// ones are copied to a heap block.
     /// </summary>
-    internal static unsafe bz* InitializeWideBuffer(bz* buffer, char* t)
+    internal static unsafe Wide_Buffer* InitializeWideBuffer(Wide_Buffer* buffer, char* t)
     {
         char* end = t;
         while (*(short*)end != 0)
@@ -444,7 +444,7 @@ internal partial class Module1
         {
             // Leaves room for the terminator. A 1024-character string takes (1024 + 1) * 2 = 2050
             // bytes.
-            void* memory = NewArray((uint)(length + 1 << 1));
+            void* memory = malloc((uint)(length + 1 << 1));
             *(int*)((nint)buffer + 2048) = (int)memory;
             char* source = t;
             void* target = memory;

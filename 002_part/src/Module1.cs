@@ -165,13 +165,13 @@ internal partial class Module1
         return Attribute_Mapping_Type.Segment;
     }
 
-    internal static unsafe void Destroy(bz* self)
+    internal static unsafe void Destroy(Wide_Buffer* self)
     {
         // The buffer pointer sits at offset 2048 and is freed only when it is set.
         char* buffer = (char*)*(int*)((nint)self + 2048);
         if (buffer != null)
         {
-            DeleteArray(buffer);
+            free(buffer);
         }
     }
 
@@ -893,17 +893,17 @@ internal partial class Module1
     /// <summary>
     /// Returns 1 only when both fields at offsets 8 and 12 are nonzero.
     /// </summary>
-    internal static unsafe int IsValid(ij* self)
+    internal static unsafe int IsValid(Element_Callback* self)
     {
         return *(int*)((nint)self + 8) != 0 && *(int*)((nint)self + 12) != 0 ? 1 : 0;
     }
 
-    internal static unsafe Element_Base* GetElement(ij* self)
+    internal static unsafe Element_Base* GetElement(Element_Callback* self)
     {
         return (Element_Base*)*(int*)((nint)self + 8);
     }
 
-    internal static unsafe void Destroy(ij* self)
+    internal static unsafe void Destroy(Element_Callback* self)
     {
         Destroy((Callback_Base*)self);
     }

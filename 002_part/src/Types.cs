@@ -38,9 +38,9 @@ internal struct Callback_Base { }
 internal struct Stream_oblazo { }
 internal struct Message_Log_Messages { }
 internal struct Error_Log_Messages { }
-internal struct bz { }
+internal struct Wide_Buffer { }
 internal struct fu { }
-internal struct ij { }
+internal struct Element_Callback { }
 internal struct lu { }
 internal struct lv { }
 internal struct oo { }

@@ -77,9 +77,9 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void* NewArray(uint size) => @new(size);
+    internal static unsafe void* malloc(uint size) => @new(size);
 
-    internal static unsafe void DeleteArray(void* pointer) => delete(pointer);
+    internal static unsafe void free(void* pointer) => delete(pointer);
 
     /// <summary>The C library's memmove, which copies overlapping ranges in either direction.</summary>
     internal static unsafe void* memmove(void* destination, void* source, uint count) => libc_memmove(destination, source, count);

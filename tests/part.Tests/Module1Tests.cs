@@ -334,7 +334,7 @@ public unsafe class Module1Tests
     [Fact]
     public void WideBuffer_KeepsShortStringsInlineAndLongOnesOnTheHeap()
     {
-        bz* buffer = Block<bz>(2056);
+        Wide_Buffer* buffer = Block<Wide_Buffer>(2056);
         Module1.InitializeWideBuffer(buffer, Wide("inline"));
         Assert.Equal(new[] { 6, 0 }, new[] { Word(buffer, 2052), Word(buffer, 2048) });
         Assert.Equal("inline", new string((char*)buffer));
